@@ -1,0 +1,12 @@
+namespace Eufloria
+{
+    /// <summary>
+    /// Has no state or behaviour.
+    /// </summary>
+    class HelpMode
+    {
+        public HelpMode()
+        {
+        }
+    }
+}

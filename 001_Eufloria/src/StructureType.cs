@@ -1,0 +1,12 @@
+namespace Eufloria
+{
+    /// <summary>
+    /// Kinds of structure; Null is its own entry.
+    /// </summary>
+    enum StructureType
+    {
+        Dyson,
+        Null,
+        Defense
+    }
+}
