@@ -49,13 +49,13 @@ namespace Eufloria
             Resizeable = false;
             CentreTitle = true;
             TitleTextSize = 2.0f;
-            AnchorH = AnchorH.CENTER;
-            AnchorV = AnchorV.CENTER;
+            AnchorH = AnchorH.Centre;
+            AnchorV = AnchorV.Centre;
 
             ScrollPane pane = new ScrollPane(Game.UI, this, new Rectangle(0, 0, 0, 0));
             Pane.AddWidget(pane);
-            pane.AnchorH = AnchorH.FILL;
-            pane.AnchorV = AnchorV.FILL;
+            pane.AnchorH = AnchorH.Fill;
+            pane.AnchorV = AnchorV.Fill;
 
             // Each row has a 72 by 72 picture panel on the left and a text panel filling the rest,
             // inset 16 on the right for the scroll bar.
@@ -84,13 +84,13 @@ namespace Eufloria
                 mPicIconsGrey[i] = icon;                
 
                 panel = new Panel(Game.UI, pane, new Rectangle(0, i * 72, 0, 72));
-                panel.AnchorH = AnchorH.FILL;
+                panel.AnchorH = AnchorH.Fill;
                 panel.AnchorOffsetLeft = 72;                
                 panel.AnchorOffsetRight = 16;
                 pane.AddWidget(panel);
 
                 label = new Label(Game.UI, panel, new Rectangle(0, 4, 0, 24));                
-                label.AnchorH = AnchorH.FILL;
+                label.AnchorH = AnchorH.Fill;
                 label.Text = Game.GetString("Achievement" + i);
                 label.TextColour = new ColorF(0, 0, 0, 1);
                 label.TextSize = 2.0f;                
@@ -98,7 +98,7 @@ namespace Eufloria
                 mLabels[i] = label;
 
                 label = new Label(Game.UI, panel, new Rectangle(0, 28, 0, 44));
-                label.AnchorH = AnchorH.FILL;
+                label.AnchorH = AnchorH.Fill;
                 label.Text = Game.GetString("AchievementDescription" + i);
                 label.TextColour = new ColorF(0, 0, 0, 1);
                 label.TextSize = 1.3f;

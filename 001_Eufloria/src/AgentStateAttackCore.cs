@@ -1,8 +1,5 @@
 using Jalromex.Core;
 using Jalromex.Maths;
-using Jalromex.Graphics;
-using Jalromex.Tools;
-using Jalromex.TextureManagement;
 using Jalromex;
 using Jalromex.UI;
 

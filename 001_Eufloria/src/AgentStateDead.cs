@@ -1,7 +1,5 @@
 using Jalromex;
-using Jalromex.Sound;
 using Jalromex.Core;
-using Jalromex.Scenegraph;
 using Jalromex.Drawing;
 using Jalromex.Maths;
 

@@ -3,9 +3,6 @@ using System;
 using Jalromex;
 using Jalromex.Core;
 using Jalromex.Maths;
-using Jalromex.Graphics;
-using Jalromex.Tools;
-using Jalromex.TextureManagement;
 using Jalromex.UI;
 namespace Eufloria
 {

@@ -1,9 +1,6 @@
 using System;
 using Jalromex.Core;
 using Jalromex.Maths;
-using Jalromex.Graphics;
-using Jalromex.Tools;
-using Jalromex.TextureManagement;
 using Jalromex;
 using Jalromex.UI;
 

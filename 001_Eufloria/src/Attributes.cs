@@ -9,6 +9,17 @@ namespace Eufloria
     /// </summary>
     class Attributes
     {
+        /// <summary>
+        /// Index of each attribute, in the order they are held in mData and numbered by the filter
+        /// buttons.
+        /// </summary>
+        public enum AttribIndex
+        {
+            Energy = 0,
+            Strength = 1,
+            Speed = 2
+        }
+
         static float epsilon = 0.05f;
 
         public Vector3f mData;

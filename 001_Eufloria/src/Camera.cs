@@ -3,7 +3,6 @@
 using System;
 using System.Drawing;
 using Jalromex;
-using Jalromex.Paths;
 using Jalromex.Maths;
 using Tao.OpenGl;
 using SdlDotNet;

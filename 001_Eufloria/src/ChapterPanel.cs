@@ -31,7 +31,7 @@ namespace Eufloria
 			int n = Height - 8;
 			Width = n * 7 + 8;
 
-            AnchorV = AnchorV.Middle;
+            AnchorV = AnchorV.Centre;
 
             // Chapters run 0 to 4, so the next-chapter arrow stops at 4 and the previous-chapter
             // arrow starts at 1.
@@ -43,7 +43,7 @@ namespace Eufloria
                 AddWidget(butLarge);
                 butLarge.AnchorH = AnchorH.Right;
                 butLarge.AnchorOffsetRight = 4;
-                butLarge.AnchorV = AnchorV.Middle;
+                butLarge.AnchorV = AnchorV.Centre;
                 butLarge.Text = ">";
                 butLarge.TextSize = 2.0f;
                 butLarge.OnReleasedMessage =
@@ -59,7 +59,7 @@ namespace Eufloria
                 AddWidget(butSmall);
                 butSmall.AnchorH = AnchorH.Left;
                 butSmall.AnchorOffsetLeft = 4;
-                butSmall.AnchorV = AnchorV.Middle;
+                butSmall.AnchorV = AnchorV.Centre;
                 butSmall.Text = "<";
                 butSmall.TextSize = 2.0f;
                 butSmall.OnReleasedMessage =
@@ -81,8 +81,8 @@ namespace Eufloria
                         new System.Drawing.Rectangle(x, 0, n, n));
                     AddWidget(butSmall);
                     mButtons[i] = butSmall;
-                    butSmall.AnchorH = AnchorH.Center;
-                    butSmall.AnchorV = AnchorV.Middle;
+                    butSmall.AnchorH = AnchorH.Centre;
+                    butSmall.AnchorV = AnchorV.Centre;
                     butSmall.Text = num.ToString();
                     butSmall.TextSize = 2.0f;
                     butSmall.OnReleasedMessage =

@@ -13,10 +13,8 @@ using Jalromex.Drawing;
 using Jalromex.Maths;
 using Jalromex.Core;
 using Jalromex.UI;
-using Jalromex.Visual;
 using Jalromex.Debugging;
 
-using Eufloria.GameResources;
 using Eufloria.Levels;
 
 namespace Eufloria

@@ -21,7 +21,7 @@ namespace Eufloria
             : base(manager, null, new Rectangle(0, 0, 300, 300))
         {
             mTextEntry = new TextEntryWidget(manager, this, new Rectangle(0, 0, 0, 0));
-            mTextEntry.AnchorH = AnchorH.FillParent;
+            mTextEntry.AnchorH = AnchorH.Fill;
             mTextEntry.AnchorV = AnchorV.Bottom;
             mTextEntry.Height = 32;
             mTextEntry.TextScale = 1.5f;
@@ -31,8 +31,8 @@ namespace Eufloria
             Pane.AddWidget(mTextEntry);
 
             mConsole = new TextWidget(manager, this, new Rectangle(0, 0, 0, 0));
-            mConsole.AnchorH = AnchorH.FillParent;
-            mConsole.AnchorV = AnchorV.FillParent;
+            mConsole.AnchorH = AnchorH.Fill;
+            mConsole.AnchorV = AnchorV.Fill;
             // The output area fills the window except for the strip at the bottom kept for the
             // entry box.
             mConsole.AnchorOffsetBottom = (uint)mTextEntry.Height;

@@ -32,6 +32,11 @@ namespace Eufloria
     class Empire
     {
         /// <summary>
+        /// The faction the player controls.
+        /// </summary>
+        public const int HumanFaction = 1;
+
+        /// <summary>
         /// Whether this entity is in existence, or has been defeated
         /// </summary>
         public bool Defeated=false;

@@ -106,7 +106,7 @@ namespace Eufloria
 
         void GetPoint(System.Random r, out Vector3f vert, out Vector3f vert2, out int colour, out float thickness)
         {
-            float angle = (float)(r.NextDouble() * Maths.PI * 2);
+            float angle = (float)(r.NextDouble() * System.Math.PI * 2);
             // Distance is 10 to 14, since Next excludes the upper bound.
             float dist = mMinSize + r.Next(mMaxSize - mMinSize);
             vert = new Vector3f(angle);
@@ -117,7 +117,7 @@ namespace Eufloria
             switch(mEffect)
             {
                 case Effect.Rotate180:
-                    vert2 = new Vector3f(angle + Maths.PI);
+                    vert2 = new Vector3f(angle + Utils.PI);
                     vert2 *= dist;
                     break;
                 case Effect.MirrorX:

@@ -492,7 +492,7 @@ namespace Eufloria
 
               ColonyGame level = Game.Instance.ColonyGame;
 
-              StructureType t = Game.LevelRandom.Next() % 2 == 0 ? StructureType.Defense : StructureType.Special;
+              StructureType t = Game.LevelRandom.Next() % 2 == 0 ? StructureType.Defense : StructureType.Dyson;
 
               Structure created = null;
               for (int i = 0; i < level.Asteroids.Count; i++)

@@ -5,7 +5,6 @@ using System.Drawing;
 using Jalromex;
 using Jalromex.Core;
 using Jalromex.Maths;
-using Jalromex.Paths;
 using Jalromex.Drawing;
 using Tao.OpenGl;
 

@@ -369,8 +369,8 @@ namespace Eufloria
             GetSoundVolumes(ref left, ref right, ref targetvol, vol);
             mTargetVolume = targetvol;
 
-            // Idle, worming and planted flowers are silent; only moving flowers hum.
-            if (mStateMachine.CurrentState.Name == State.Worming || mStateMachine.CurrentState.Name == State.Idle || mStateMachine.CurrentState.Name == State.Planted)
+            // Flowers on the tree, idle or planted are silent; only moving flowers hum.
+            if (mStateMachine.CurrentState.Name == State.OnTree || mStateMachine.CurrentState.Name == State.Idle || mStateMachine.CurrentState.Name == State.Planted)
                 mTargetVolume = 0;
 
             // Volume eases 10% of the gap per update to avoid abrupt jumps, and the 0.1

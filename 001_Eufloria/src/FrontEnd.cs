@@ -6,13 +6,9 @@ using System.Drawing;
 using SdlDotNet.Core;
 using SdlDotNet.Graphics;
 using SdlDotNet.Input;
-using GameResources;
-using GameResources.Levels;
 
 using Tao.OpenGl;
-using Jalromex.Sound;
 using Jalromex.Core;
-using Jalromex.Scenegraph;
 using Jalromex;
 using Jalromex.Drawing;
 using Jalromex.Input;
@@ -90,7 +86,7 @@ namespace Eufloria
             Moveable = false;
             HasCloseButton = false;
             AnchorH = AnchorH.Right;
-            AnchorV = AnchorV.Middle;
+            AnchorV = AnchorV.Centre;
 
             mMainMenu = new FrontEndMainMenu(this);
             mSPMenu = new FrontEndSinglePlayerMenu(this, false);

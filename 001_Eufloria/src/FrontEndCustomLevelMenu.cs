@@ -24,8 +24,8 @@ namespace Eufloria
             Moveable = false;
             Resizeable = false;
 
-            AnchorH = AnchorH.CENTER;
-            AnchorV = AnchorV.MIDDLE;
+            AnchorH = AnchorH.Centre;
+            AnchorV = AnchorV.Centre;
 
             Hide();
 
@@ -36,8 +36,8 @@ namespace Eufloria
 
             AddWidget(b);
 
-            b.AnchorH = AnchorH.CENTER;
-            b.AnchorV = AnchorV.TOP | AnchorV.BOTTOM;
+            b.AnchorH = AnchorH.Centre;
+            b.AnchorV = AnchorV.Bottom;
             b.AnchorOffsetBottom = 8;
 
             b.Text = Game.GetString("MainMenu");

@@ -43,8 +43,8 @@ namespace Eufloria
         {
             PaneHeight = 0;
 
-            AnchorH = AnchorH.RIGHT;
-            AnchorV = AnchorV.BOTTOM;
+            AnchorH = AnchorH.Fill;
+            AnchorV = AnchorV.Fill;
             AnchorOffsetBottom = 64 - 1;
             AnchorOffsetTop = 64 - 16;
             AnchorOffsetLeft = 4;
@@ -156,7 +156,7 @@ namespace Eufloria
         private void AddLevelButton(string levelName, string filename)
         {
             Button b = new Button(Game.UI, this, new Rectangle(0, buttonHeight * mButtons.Count, Width - this.Manager.GeneralElementSize, buttonHeight));
-            b.AnchorH = AnchorH.LEFT;
+            b.AnchorH = AnchorH.Left;
             b.AnchorV = default(AnchorV);
 
             b.Text = levelName;
@@ -170,7 +170,7 @@ namespace Eufloria
         private void AddDirectoryButton(string directoryName)
         {
             Button b = new Button(Game.UI, this, new Rectangle(0, buttonHeight * mButtons.Count, Width - this.Manager.GeneralElementSize, buttonHeight));
-            b.AnchorH = AnchorH.LEFT;
+            b.AnchorH = AnchorH.Left;
             b.AnchorV = default(AnchorV);
             // Any text without a separator, including the translated back label, is shown as it
             // stands. When a separator is found, the substring keeps the leading separator.

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using Jalromex.Core;
 using Jalromex.UI;
-using Jalromex.Core.Xml;
 
 namespace Eufloria
 {

@@ -34,8 +34,8 @@ namespace Eufloria
             : base(Game.UI, parent, new Rectangle(4, 24, parent.Width - 8, parent.Height))
         {
             PaneHeight = 0;
-            AnchorH = AnchorH.Both;
-            AnchorV = AnchorV.Both;
+            AnchorH = AnchorH.Fill;
+            AnchorV = AnchorV.Fill;
             AnchorOffsetBottom = 63;
             AnchorOffsetTop = 48;
             AnchorOffsetLeft = 4;
@@ -61,7 +61,7 @@ namespace Eufloria
         {
             Button button = new Button(Game.UI, this, new Rectangle(0, buttonHeight * mButtons.Count, Width - Manager.GeneralElementSize, buttonHeight));
             button.AnchorH = AnchorH.Left;
-            button.AnchorV = AnchorV.None;
+            button.AnchorV = AnchorV.Free;
             button.Text = languageName;
             button.TextSize = 2.0f;
             // The message goes to the menu, the parent, which handles it.

@@ -135,7 +135,7 @@ namespace Eufloria
                 Button play = new Button(Manager, parent, new System.Drawing.Rectangle(0, 0, 100, 50));
                 AddWidget(play);
                 mPlayButton = play;
-                play.AnchorH = AnchorH.Middle;
+                play.AnchorH = AnchorH.Centre;
                 play.AnchorV = AnchorV.Bottom;
                 play.AnchorOffsetBottom = 16;
                 play.Text = Game.GetString("Play");

@@ -5,7 +5,7 @@ using Jalromex.UI;
 using System.Drawing;
 using Tao.OpenGl;
 using Jalromex.Core;
-using Jalromex.Drawing.BitmapFont;
+using static Jalromex.Drawing.BitmapFont;
 
 namespace Eufloria
 {

@@ -730,7 +730,7 @@ namespace Eufloria{
 
             if (mGeneralDialog != null)
             {
-                if (mGeneralDialog.Result != Dialog.DialogResult.None)
+                if (mGeneralDialog.Result != Dialog.DialogResult.NotFinished)
                 {
                     UI.RemoveWindow(mGeneralDialog);
                     mGeneralDialog = null;
@@ -1017,7 +1017,7 @@ namespace Eufloria{
             Gl.glLoadIdentity();                // Reset The Projection Matrix
             Gl.glOrtho(0.0, (double)Game.Instance.ScreenWidth, (double)Game.Instance.ScreenHeight, 0.0, 100, -100);
 
-            this.mUI.Draw();
+            mUI.Draw();
 
             // tool tips
             mToolTipTimer += secs;

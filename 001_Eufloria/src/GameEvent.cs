@@ -4,13 +4,10 @@ using System;
 using System.Drawing.Imaging;
 using Jalromex;
 using Jalromex.Maths;
-using Jalromex.Paths;
 using Jalromex.Drawing;
-using Jalromex.Paths.Primitives;
 using Tao.OpenGl;
 using SdlDotNet;
 using LuaInterface;
-using Colony.SpriteText;
 
 #endregion
 

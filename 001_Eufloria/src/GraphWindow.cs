@@ -86,7 +86,7 @@ namespace Eufloria
 
         /// <summary>
         /// Adds one button for graph index i and then increments i. The button is anchored to the
-        /// bottom right with a top offset of 20 * i, so twenty-one buttons need 420 pixels of
+        /// top left with a top offset of 20 * i, so twenty-one buttons need 420 pixels of
         /// height.
         /// </summary>
         private void AddGraph(ref int i, string txt)
@@ -94,8 +94,8 @@ namespace Eufloria
             int height = 20;
             Button b = new Button(Manager, Pane, new Rectangle(0, 0, mButtonWidth, height));
             b.Text = txt;
-            b.AnchorH = AnchorH.RIGHT;
-            b.AnchorV = AnchorV.BOTTOM;
+            b.AnchorH = AnchorH.Left;
+            b.AnchorV = AnchorV.Top;
             b.AnchorOffsetTop = (uint)(height * i);
             // When released, the button sends its index back to this window, where ReceiveMessage
             // turns it into the current graph.

@@ -6,8 +6,6 @@ namespace Eufloria
     using Jalromex.Maths;
 
     using Jalromex;
-    using Jalromex.Math;
-    using Jalromex.SteamWorks;
     using SdlDotNet.Core;
     using SdlDotNet.Input;
 

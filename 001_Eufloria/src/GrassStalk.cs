@@ -1,6 +1,5 @@
 using System;
 using Jalromex.Core;
-using Jalromex.Graphics;
 using Jalromex.Maths;
 
 namespace Eufloria

@@ -2,7 +2,6 @@ namespace Eufloria
 {
     using System;
     using System.Collections.Generic;
-    using Jalromex.Math;
     using Jalromex.Maths;
 
     /// <summary>

@@ -4,7 +4,6 @@ using Tao.OpenGl;
 using Jalromex.Maths;
 using Jalromex.UI;
 using Jalromex.Core;
-using Jalromex.Data;
 using Jalromex.Drawing;
 using System.Xml;
 using System.Drawing;
@@ -443,8 +442,8 @@ namespace Eufloria
             ColorF grey = new ColorF(0.5f, 0.5f, 0.5f, mBackgroundAlpha * alpha);
 
             Game.DrawBox(Game.TextureIndex.UIWindow, 4.0f / mScale, new RectangleF(pos.X, pos.Y, width, height), white);
-            Game.DrawBox((leftPressed ? Game.TextureIndex.UIKeyPressLeft : Game.TextureIndex.UIKeyPressRight), 4.0f / mScale, new RectangleF(lc - buttonWidth - buttonWidth * 0.5f, pos.Y + 2 / mScale, buttonWidth, buttonHeight), (leftPressed ? white : grey));
-            Game.DrawBox((rightPressed ? Game.TextureIndex.UIKeyPressLeft : Game.TextureIndex.UIKeyPressRight), 4.0f / mScale, new RectangleF(lc + buttonWidth - buttonWidth * 0.5f, pos.Y + 2 / mScale, buttonWidth, buttonHeight), (rightPressed ? white : grey));
+            Game.DrawBox((leftPressed ? Game.TextureIndex.UIButtonPressed : Game.TextureIndex.UIButton), 4.0f / mScale, new RectangleF(lc - buttonWidth - buttonWidth * 0.5f, pos.Y + 2 / mScale, buttonWidth, buttonHeight), (leftPressed ? white : grey));
+            Game.DrawBox((rightPressed ? Game.TextureIndex.UIButtonPressed : Game.TextureIndex.UIButton), 4.0f / mScale, new RectangleF(lc + buttonWidth - buttonWidth * 0.5f, pos.Y + 2 / mScale, buttonWidth, buttonHeight), (rightPressed ? white : grey));
         }
 
         /// <summary>

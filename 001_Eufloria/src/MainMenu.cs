@@ -49,8 +49,8 @@ namespace Eufloria {
                 } else if ( mReallyCheck.Result == (Dialog.DialogResult.Cancel) ) { Game.UI.RemoveWindow( mReallyCheck ); mReallyCheck = null; }
             }
 
-            // Any answer other than NotYet closes the result dialog.
-            if ( ( mVersionResult != null ) && ( mVersionResult.Result != Dialog.DialogResult.NotYet ) ) {
+            // Any answer other than NotFinished closes the result dialog.
+            if ( ( mVersionResult != null ) && ( mVersionResult.Result != Dialog.DialogResult.NotFinished ) ) {
                 Game.UI.RemoveWindow( mVersionResult ); mVersionResult = null;
             }
 

@@ -215,7 +215,7 @@ namespace Eufloria
 
 			{
 				// Search for new targets
-				if (mLasers.Count > 0 && mStateMachine.GetCurrentStateName() != State.Grow) {
+				if (mLasers.Count > 0 && mStateMachine.GetCurrentStateName() != State.OnTree) {
 					// Targets are rebuilt from scratch each frame, so lasers never keep an entity
 					// that left range or became hidden.
 					mTargets.Clear();
@@ -561,7 +561,7 @@ namespace Eufloria
             GetSoundVolumes(ref leftSoundVolume, ref rightSoundVolume, ref soundVolume, minDistance);
             mTargetVolume = soundVolume;
 
-            if (mStateMachine.CurrentState.Name == State.Grow 
+            if (mStateMachine.CurrentState.Name == State.OnTree 
                                     || mStateMachine.CurrentState.Name == State.Idle 
                                     || mStateMachine.CurrentState.Name == State.Planted)
             {

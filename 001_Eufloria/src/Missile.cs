@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Jalromex.Core;
 using Jalromex.Drawing;
-using Jalromex.Graphics;
 using Jalromex.Maths;
 
 namespace Eufloria

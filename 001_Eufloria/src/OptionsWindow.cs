@@ -89,8 +89,8 @@ namespace Eufloria
 
             // Done Button
             Button done = new Button ( manager, Pane, new System.Drawing.Rectangle ( 0, 0, 96, buttonH ) );
-            done.AnchorH = AnchorH.RIGHT;
-            done.AnchorV = AnchorV.BOTTOM;
+            done.AnchorH = AnchorH.Right;
+            done.AnchorV = AnchorV.Bottom;
             done.Text = Game.GetString ( "Done" );
             done.TextSize = 2;
             done.OnReleasedMessage = new OptionsWindowArgs ( OptionsWindowButton.Done ).WithDestinationWidget ( this );
@@ -98,8 +98,8 @@ namespace Eufloria
 
             // Set language button
             done = new Button ( manager, Pane, new System.Drawing.Rectangle ( 0, 0, 192, buttonH ) );
-            done.AnchorH = AnchorH.CENTER;
-            done.AnchorV = AnchorV.BOTTOM;
+            done.AnchorH = AnchorH.Centre;
+            done.AnchorV = AnchorV.Bottom;
             done.Text = Game.GetString ( "SetLanguage" );
             done.TextSize = 2;
             done.OnReleasedMessage = new OptionsWindowArgs ( OptionsWindowButton.SetLanguage ).WithDestinationWidget ( this );
@@ -148,13 +148,13 @@ namespace Eufloria
         /// </summary>
         int AddToolTips ( int y )
         {
-            // Width 0 is a placeholder. STRETCH anchoring with 4 px offsets sizes the bar to the
+            // Width 0 is a placeholder. Fill anchoring with 4 px offsets sizes the bar to the
             // pane once the resize message at the end of the constructor is handled.
             mToolTipTimeScroller = new ScrollBarX ( Manager, Pane, new System.Drawing.Rectangle ( 0, y, 0, 16 ) );
             mToolTipTimeScroller.Height = 16;
             // 2000 data steps give 1 ms per step, up to a 2 s tooltip delay.
             mToolTipTimeScroller.DataWidth = 2000 - 0;
-            mToolTipTimeScroller.AnchorH = AnchorH.STRETCH;
+            mToolTipTimeScroller.AnchorH = AnchorH.Fill;
             mToolTipTimeScroller.AnchorOffsetLeft = 4;
             mToolTipTimeScroller.AnchorOffsetRight = 4;
             // The delay is stored in seconds, so it is converted to whole milliseconds here. For
@@ -171,7 +171,7 @@ namespace Eufloria
             mToolTipTimeScroller2 = new ScrollBarX ( Manager, Pane, new System.Drawing.Rectangle ( 0, y, 0, 16 ) );
             mToolTipTimeScroller2.Height = 16;
             mToolTipTimeScroller2.DataWidth = 2000 - 0;
-            mToolTipTimeScroller2.AnchorH = AnchorH.STRETCH;
+            mToolTipTimeScroller2.AnchorH = AnchorH.Fill;
             mToolTipTimeScroller2.AnchorOffsetLeft = 4;
             mToolTipTimeScroller2.AnchorOffsetRight = 4;
             SetToolTipTime2 ( ( int ) ( Globals.P.ToolTipWaitUI * 1000.0f ) );
@@ -196,7 +196,7 @@ namespace Eufloria
             mMusicVolumeScroller.Height = 16;
             // Volume sliders also use 2000 steps, so each step is 0.05 per cent of full volume.
             mMusicVolumeScroller.DataWidth = 2000 - 0;
-            mMusicVolumeScroller.AnchorH = AnchorH.STRETCH;
+            mMusicVolumeScroller.AnchorH = AnchorH.Fill;
             mMusicVolumeScroller.AnchorOffsetLeft = 4;
             mMusicVolumeScroller.AnchorOffsetRight = 4;
             SetMusicVolume ( Globals.P.MusicVolume );
@@ -211,7 +211,7 @@ namespace Eufloria
             mSoundEffectVolumeScroller = new ScrollBarX ( Manager, Pane, new System.Drawing.Rectangle ( 0, y, 0, 16 ) );
             mSoundEffectVolumeScroller.Height = 16;
             mSoundEffectVolumeScroller.DataWidth = 2000 - 0;
-            mSoundEffectVolumeScroller.AnchorH = AnchorH.STRETCH;
+            mSoundEffectVolumeScroller.AnchorH = AnchorH.Fill;
             mSoundEffectVolumeScroller.AnchorOffsetLeft = 4;
             mSoundEffectVolumeScroller.AnchorOffsetRight = 4;
             SetSoundEffectVolume ( Globals.P.SoundEffectVolume );
@@ -228,7 +228,7 @@ namespace Eufloria
             mAsteroidVolumeScroller = new ScrollBarX(Manager, Pane, new System.Drawing.Rectangle(0, y, 0, 16));
             mAsteroidVolumeScroller.Height = 16;
             mAsteroidVolumeScroller.DataWidth = 2000 - 0;
-            mAsteroidVolumeScroller.AnchorH = AnchorH.STRETCH;
+            mAsteroidVolumeScroller.AnchorH = AnchorH.Fill;
             mAsteroidVolumeScroller.AnchorOffsetLeft = 4;
             mAsteroidVolumeScroller.AnchorOffsetRight = 4;
             SetAsteroidVolume(Globals.P.AsteroidVolume);

@@ -1,5 +1,4 @@
 using Jalromex.Core;
-using Jalromex.TextureManagement;
 using Jalromex.UI;
 
 namespace Eufloria

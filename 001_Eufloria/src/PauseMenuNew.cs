@@ -42,9 +42,9 @@ namespace Eufloria
         {
             int buttonHeight = (64);
             Button btnResign = new Button(this.Manager, this.Pane, new Rectangle(0, 0, Width - 8, buttonHeight));
-            btnResign.AnchorH = AnchorH.CENTER;
+            btnResign.AnchorH = AnchorH.Centre;
             btnResign.AnchorOffsetTop = (uint)(i * buttonHeight);
-            btnResign.AnchorV = AnchorV.TOP;
+            btnResign.AnchorV = AnchorV.Top;
             btnResign.Text = label;
             btnResign.TextSize = 2;
             btnResign.OnReleasedMessage = args;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Jalromex.Maths;
-using Jalromex.GameStuff;
 using Jalromex.Core;
 using Jalromex.Drawing;
 

@@ -288,9 +288,9 @@ namespace Eufloria
 			uint offset = (uint)( i  * (width + 2) + 6 );
 
 			b.AnchorOffsetRight = offset;
-			b.AnchorH = Jalromex.UI.AnchorH.FixedRight;
+			b.AnchorH = Jalromex.UI.AnchorH.Right;
 			b.AnchorOffsetBottom = 4;
-			b.AnchorV = Jalromex.UI.AnchorV.FixedBottom;
+			b.AnchorV = Jalromex.UI.AnchorV.Bottom;
 
 			AddWidget( b );
 			

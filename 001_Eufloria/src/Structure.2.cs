@@ -4,7 +4,6 @@ using System.Linq;
 using Jalromex;
 using Jalromex.Core;
 using Jalromex.Maths;
-using Jalromex.Utility;
 
 namespace Eufloria
 {
@@ -329,11 +328,11 @@ namespace Eufloria
                         mHeartbeatTimer -= mHeartbeatTime;
                         mHeartbeatCounter = 0.0f;
                     }
-                    if (mHeartbeatCounter < MathHelper.PI)
+                    if (mHeartbeatCounter < Utils.PI)
                     {
                         mHeartbeatCounter += time * 10;
-                        if (mHeartbeatCounter > MathHelper.PI)
-                            mHeartbeatCounter = MathHelper.PI;
+                        if (mHeartbeatCounter > Utils.PI)
+                            mHeartbeatCounter = Utils.PI;
                     }
                     // This line assumes mSurfaceNode is not null once the root has finished
                     // growing.

@@ -4,11 +4,7 @@ using System.Collections.Generic;
 using Jalromex;
 using Jalromex.Core;
 using Jalromex.Maths;
-using Jalromex.Graphics;
-using Jalromex.Tools;
-using Jalromex.TextureManagement;
 using Jalromex.UI;
-using Jalromex.FX;
 namespace Eufloria
 {
     /// <summary>
@@ -301,7 +297,7 @@ namespace Eufloria
             int maxAge = 5;
             float expandTime = Globals.StructuresDefense.LevelTime1 - 3.0f;
 
-            Base = new TreeBaseStalkDefense(this, r,
+            Base = new TreeBaseStalkDefense(this, this.r,
                 0.0f, 35.0f, Globals.StructuresDefense.StartThickness, expandTime, Position);
             Base.MaxAge = maxAge;
             Base.CurrentAngle = mAngle;

@@ -188,7 +188,7 @@ namespace Eufloria
                 s.Position = Pos;
                 // The seedling faces back toward the tree, and its negative speed carries it
                 // outward along the leaf.
-                s.FacingAngle = Angle + MathHelper.PI;
+                s.FacingAngle = Angle + Jalromex.Core.Utils.PI;
                 s.Steer.CurrentSpeed = -50;
                 s.Enhanced = mEnhanced;
 
@@ -332,7 +332,7 @@ namespace Eufloria
 
 
 
-                    Agent.DrawSeedling(ParentAsteroid.Attribs, 1 / scale, Position + offset, Owner, 0, 1 - progress, 1, mAngle + MathHelper.PI, beacon);
+                    Agent.DrawSeedling(ParentAsteroid.Attribs, 1 / scale, Position + offset, Owner, 0, 1 - progress, 1, mAngle + Jalromex.Core.Utils.PI, beacon);
                 }
             }
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Jalromex.Core;
-using Jalromex.TextureManagement;
 using Jalromex.UI;
 
 namespace Eufloria
@@ -188,7 +187,7 @@ namespace Eufloria
         private Button AddButton(string label, TitleMenuResult result)
         {
             Button b = new Button(Manager, this, new Rectangle(0, 0, Width - 8, mButtonHeight));
-            b.AnchorH = AnchorH.Center;
+            b.AnchorH = AnchorH.Centre;
             b.AnchorOffsetTop = (uint)(mButtonY * mButtonHeight + 8);
             b.AnchorV = AnchorV.Top;
             b.Text = label;

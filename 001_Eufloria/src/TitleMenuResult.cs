@@ -1,7 +1,6 @@
 using Jalromex.Maths;
 using Jalromex;
 using LuaInterface;
-using Jalromex.Tools;
 using System.Windows.Forms;
 
 namespace Eufloria

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Jalromex.Core;
-using Jalromex.Graphics;
 using Jalromex.Maths;
 
 namespace Eufloria

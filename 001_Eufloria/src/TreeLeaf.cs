@@ -73,7 +73,7 @@ namespace Eufloria
                 {
                     Agent.DrawSeedlingLow(mTree.ParentAsteroid.Attribs,
                     growth, Start, mTree.ParentAsteroid.Owner, 0, 1 - growth,
-                    1.0f, CurrentAngle + MDW.Pi, blend1);
+                    1.0f, CurrentAngle + Utils.PI, blend1);
                 }
 
             }
@@ -115,7 +115,7 @@ namespace Eufloria
 
                     Agent.DrawSeedling(mTree.ParentAsteroid.Attribs,
                         growth, Start, mTree.ParentAsteroid.Owner,
-                        0, 1 - growth, 1.0f, CurrentAngle + MDW.Pi, top, inner, outer, border);
+                        0, 1 - growth, 1.0f, CurrentAngle + Utils.PI, top, inner, outer, border);
                 }
             }
             Game.StopProfile();

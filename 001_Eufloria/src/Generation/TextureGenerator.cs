@@ -2,7 +2,6 @@ using System;
 using SdlDotNet.Graphics;
 using System.Drawing;
 using Color = System.Drawing.Color;
-using Jalromex.Graphics;
 
 
 
