@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Tao.OpenGl;
 
 namespace Jalromex.AI
 {

@@ -22,8 +22,8 @@ namespace Jalromex.AI
 		}
 
 		/// <summary>
-		/// Returns the ID of the state to move to next. The machine does not act on this value
-		/// itself.
+		/// Returns the ID of the state to move to next. The machine's Update transitions to it
+		/// when it differs from this state's Name.
 		/// </summary>
 		public abstract IDTYPE Update(float TimeInterval);
 
@@ -194,6 +194,23 @@ namespace Jalromex.AI
                 // Compared with EqualityComparer so it works for both value and reference ID
                 // types.
                 if (!EqualityComparer<IDTYPE>.Default.Equals(stateName, mNullState))
+                {
+                    Transition(stateName);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Updates the current state, then transitions to the state it returns when that differs
+        /// from the current one. Does nothing when there is no current state.
+        /// </summary>
+        /// <param name="TimeInterval">Time passed since the last update</param>
+        public void Update(float TimeInterval)
+        {
+            if (mCurrentState != null)
+            {
+                IDTYPE stateName = mCurrentState.Update(TimeInterval);
+                if (!EqualityComparer<IDTYPE>.Default.Equals(stateName, mCurrentState.Name))
                 {
                     Transition(stateName);
                 }

@@ -140,6 +140,26 @@ namespace Jalromex.AI
     }
 
     /// <summary>
+    /// Add a slice to the RouletteWheel, or if a slice with this value is already there, grow its
+    /// weight by the given weight instead.
+    /// </summary>
+    /// <param name="value"></param>
+    /// <param name="weight"></param>
+    public void AddOrGrowSlice( T value, float weight )
+    {
+      foreach (RouletteSlice<T> slice in mSlices)
+      {
+        if (EqualityComparer<T>.Default.Equals(slice.GetValue(), value))
+        {
+          slice.IncreaseWeight( weight );
+          mTotalCircumference += weight;
+          return;
+        }
+      }
+      AddSlice( value, weight );
+    }
+
+    /// <summary>
     /// Spin the wheel.
     /// </summary>
     /// <returns></returns>

@@ -72,7 +72,7 @@ namespace Jalromex.Core
                 count = stream.Read(buffer, 0, readSize);
             }
 
-            return (long)~crc32Result;
+            return (long)(~crc32Result & 0xFFFFFFFF);
 
         }
 

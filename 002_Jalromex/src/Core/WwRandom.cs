@@ -47,15 +47,15 @@ namespace Jalromex.Core
             return (float)NextDouble();
         }
 
-        public World.Direction RandomDirection()
+        public CompassDir RandomDirection()
         {
             // Assumes the first four Direction values are 0 to 3.
-            return (World.Direction)Next(4);
+            return (CompassDir)Next(4);
         }
 
-        public World.Direction RandomLeftRight()
+        public CompassDir RandomLeftRight()
         {
-            return (World.Direction)(NextDouble() > 0.5 ? World.Direction.WEST : World.Direction.EAST);
+            return (CompassDir)(NextDouble() > 0.5 ? CompassDir.West : CompassDir.East);
         }
 
         public ColorF RandomColorF()
