@@ -52,7 +52,8 @@ namespace Eufloria
 
             Hide();
 
-            // Buttons stack down the pane 44 pixels apart; a locked level leaves its gap.
+            // Buttons stack down the pane 44 pixels apart, below the large title; a locked level
+            // leaves its gap.
             int height = 40;
             int vgap = 4;
             for (int i = 0; i < NumArenas; ++i)
@@ -60,7 +61,7 @@ namespace Eufloria
                 Button b = new Button(Game.UI, Pane, new Rectangle(0, 0, Width - 32, height));
                 b.AnchorH = AnchorH.Centre;
                 b.AnchorV = AnchorV.Top;
-                b.AnchorOffsetTop = (uint)(8 + i * (height + vgap));
+                b.AnchorOffsetTop = (uint)(24 + i * (height + vgap));
                 b.Text = Game.GetString("Arena") + " " + (i + 1);
                 b.TextSize = 2;
                 b.OnReleasedMessage = new FrontEndArenaMenuEvent(i + 1).WithDestinationWidget(this);
@@ -78,7 +79,7 @@ namespace Eufloria
             back.OnReleasedMessage = new FrontEndEvent(FrontEnd.State.MainMenu).WithDestinationWidget(Parent);
 
             // Room for the title bar and borders, the buttons, and the main menu button below them.
-            Height = TitleBarSize + Manager.BaseWindowImage.Border * 2 + 8 + NumArenas * (height + vgap) + 66;
+            Height = TitleBarSize + Manager.BaseWindowImage.Border * 2 + 24 + NumArenas * (height + vgap) + 66;
 
             ReceiveMessage(this, new OnResizeEventArgs());
         }
