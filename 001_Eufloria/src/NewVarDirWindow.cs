@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Drawing;
-using Jalromex.Core;
 using Jalromex.UI;
 
 namespace Eufloria
@@ -56,7 +55,6 @@ namespace Eufloria
             // Leaves room on the right for the Set and Save buttons.
             mEntry.AnchorOffsetRight = (uint)(buttonWidth * 2);
             mEntry.TextScale = 1.5f;
-            mEntry.TextColour = new ColorF(1, 1, 1, 1);
             Pane.AddWidget(mEntry);
 
             Button set = new Button(manager, Pane, new Rectangle(0, 0, buttonWidth, barHeight));
