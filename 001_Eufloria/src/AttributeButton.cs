@@ -119,7 +119,7 @@ namespace Eufloria
                 Rectangle topleftRect = WorldRect;
                 topleftRect.Width /= 2;
 
-                Game.Font.Draw(num.ToString(), (RectangleF)topleftRect, BitmapFont.HorizontalJustification.Center, BitmapFont.VerticalJustification.Center, 0, new ColorF(0, 0, 0, DrawAlpha), 2.0f, false);
+                Game.Font.Draw(num.ToString(), (RectangleF)topleftRect, BitmapFont.HorizontalJustification.Centre, BitmapFont.VerticalJustification.Centre, 0, new ColorF(0, 0, 0, DrawAlpha), 2.0f, false);
             }
             EndMask();
         }

@@ -208,7 +208,7 @@ namespace Eufloria
                 if (i == 0)
                 {
                     Batcher.Instance.Flush();
-                    Game.Font.Draw("?", new System.Drawing.RectangleF(p.X - 16, p.Y - 16, 32, 32), BitmapFont.HorizontalJustification.Centred, BitmapFont.VerticalJustification.Centred, 0, new ColorF(0, 0, 0, a), 2 + (mSizes[i] - mInnerSpotSize) / mOuterSpotSize * 2, true);
+                    Game.Font.Draw("?", new System.Drawing.RectangleF(p.X - 16, p.Y - 16, 32, 32), BitmapFont.HorizontalJustification.Centre, BitmapFont.VerticalJustification.Centre, 0, new ColorF(0, 0, 0, a), 2 + (mSizes[i] - mInnerSpotSize) / mOuterSpotSize * 2, true);
                 }
             }
         }

@@ -238,7 +238,7 @@ namespace Eufloria
             font.Draw(Game.GetString("Eufloria"),
                 new RectangleF(0, 0, Game.Instance.ScreenWidth, 60),
                 BitmapFont.HorizontalJustification.Centre,
-                BitmapFont.VerticalJustification.Middle,
+                BitmapFont.VerticalJustification.Centre,
                 0, c, 3.5f, false);
 
             RectangleF verInfo = new RectangleF(0, Game.Instance.ScreenHeight - 32 - 8, Game.Instance.ScreenWidth, 32);

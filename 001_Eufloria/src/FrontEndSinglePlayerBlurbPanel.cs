@@ -168,7 +168,7 @@ namespace Eufloria
                 r.Height -= 72;
                 Manager.Font.Draw(mMessage, r,
                     BitmapFont.HorizontalJustification.Centre,
-                    BitmapFont.VerticalJustification.Below,
+                    BitmapFont.VerticalJustification.Bottom,
                     0,
                     new ColorF(1, 1, 1, DrawAlpha),
                     2.0f, true);
@@ -186,7 +186,7 @@ namespace Eufloria
                 r.Height -= 72;
                 Manager.Font.Draw(mMessage2, r,
                     BitmapFont.HorizontalJustification.Centre,
-                    BitmapFont.VerticalJustification.Below,
+                    BitmapFont.VerticalJustification.Bottom,
                     0,
                     new ColorF(1, 1, 1, DrawAlpha),
                     1.5f, true);

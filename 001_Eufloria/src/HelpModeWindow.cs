@@ -735,7 +735,7 @@ namespace Eufloria
                 Game.DrawBox(Game.TextureIndex.UIWindow, 16.0f / mScale, box.Box, back);
                 Batcher.Instance.Flush();
                 RectangleF rect = box.Box;
-                Game.Font.Draw(mData[box.TextIndex], rect, BitmapFont.HorizontalJustification.Center, BitmapFont.VerticalJustification.Center, 0, new ColorF(1, 1, 1, alpha), textScale, true);
+                Game.Font.Draw(mData[box.TextIndex], rect, BitmapFont.HorizontalJustification.Centre, BitmapFont.VerticalJustification.Centre, 0, new ColorF(1, 1, 1, alpha), textScale, true);
                 Batcher.Instance.Flush();
             }
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Drawing;
 
 using Jalromex.Core;
+using Jalromex.Input;
 using Jalromex.Maths;
 
 namespace Jalromex.UI

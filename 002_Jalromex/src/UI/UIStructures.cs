@@ -2,10 +2,6 @@ using System;
 
 namespace Jalromex.UI
 {
-    public class UiEventArgs : EventArgs
-    {
-    }
-
     /// <summary>
     /// Handlers read TheEvent to tell a press from a release of the same button.
     /// </summary>
