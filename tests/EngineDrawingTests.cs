@@ -114,16 +114,17 @@ namespace Tests
 
             GLWindow.Clear();
             sprite.Draw(new Rectangle(0, 0, 3, 1), new Rectangle(10, 10, 60, 20), Color.White);
-            GLWindow.AssertColour(Color.Red, GLWindow.ReadPixel(15, 20));
+            // Each texel covers 20 pixels; they are read at their centres.
+            GLWindow.AssertColour(Color.Red, GLWindow.ReadPixel(20, 20));
             GLWindow.AssertColour(Color.Lime, GLWindow.ReadPixel(40, 20));
-            GLWindow.AssertColour(Color.Blue, GLWindow.ReadPixel(65, 20));
+            GLWindow.AssertColour(Color.Blue, GLWindow.ReadPixel(60, 20));
             GLWindow.AssertColour(Color.Black, GLWindow.ReadPixel(75, 20));
 
             // Drawing on the surface shows only after Refresh copies it up again.
             s.Draw(new Point(0, 0), Color.Yellow);
             sprite.Refresh();
             sprite.Draw(new Rectangle(0, 0, 3, 1), new Rectangle(10, 10, 60, 20), Color.White);
-            GLWindow.AssertColour(Color.Yellow, GLWindow.ReadPixel(15, 20));
+            GLWindow.AssertColour(Color.Yellow, GLWindow.ReadPixel(20, 20));
         }
 
         [Fact]

@@ -4,7 +4,6 @@ using Tao.OpenGl;
 using System.Drawing;
 using Jalromex.Input;
 using Jalromex.Core;
-using Jalromex.Resources;
 
 namespace Jalromex.UI
 {

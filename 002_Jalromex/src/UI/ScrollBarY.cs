@@ -5,7 +5,6 @@ using Tao.OpenGl;
 using Jalromex;
 using Jalromex.Core;
 using Jalromex.Input;
-using Jalromex.Graphics;
 using Jalromex.UI;
 #endregion
 
