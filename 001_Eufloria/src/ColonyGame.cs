@@ -1197,6 +1197,8 @@ namespace Eufloria
 				}
 				// wait for AIs to build ships
 				mAIs[1].GraceTimer = 15;
+				// The AI playing faction 1 takes the player's home like any active faction.
+				mAIs[1].Activate();
 			}
 		}
 

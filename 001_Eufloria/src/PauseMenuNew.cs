@@ -142,6 +142,8 @@ namespace Eufloria
                     Game.Instance.OptionsWindow.X = Game.Instance.ScreenWidth / 2 - Game.Instance.OptionsWindow.Width / 2;
                     Game.Instance.OptionsWindow.Y = Game.Instance.ScreenHeight / 2 - Game.Instance.OptionsWindow.Height / 2;
                 }
+                // The front end takes the options window out of the UI when a level starts.
+                Game.UI.AddWindow(Game.Instance.OptionsWindow);
                 Game.Instance.OptionsWindow.Show();
                 return true;
             }

@@ -130,6 +130,10 @@ namespace Jalromex.Input
         /// This is a struct, so GetState returns a copy that later updates do not change.
         /// </summary>
         private MouseStateSlice mState;
+        /// <summary>
+        /// Wheel notches seen since the last Update.
+        /// </summary>
+        private bool mWheelDown, mWheelUp;
 
         public MouseStateSlice GetState()
         {
@@ -166,11 +170,11 @@ namespace Jalromex.Input
             {
                 if (args.Button == SdlDotNet.Input.MouseButton.WheelDown)
                 {
-                    this.mState.Current.WheelDown = true;
+                    this.mWheelDown = true;
                 }
                 else if (args.Button == SdlDotNet.Input.MouseButton.WheelUp)
                 {
-                    this.mState.Current.WheelUp = true;
+                    this.mWheelUp = true;
                 }
             }
         }
@@ -181,9 +185,11 @@ namespace Jalromex.Input
 
         public void Update()
         {
-            // Previous must be copied before polling; the wheel flags are copied as they are and
-            // are not reset here.
+            // Previous must be copied before polling; a wheel notch counts for one frame.
             this.mState.Previous = this.mState.Current;
+            this.mState.Current.WheelDown = this.mWheelDown;
+            this.mState.Current.WheelUp = this.mWheelUp;
+            this.mWheelDown = this.mWheelUp = false;
             this.UpdateCurrentState();
         }
 
