@@ -697,10 +697,14 @@ function OnMouseRightUpScreen(x, y) r.rightUpScreen = x end
             Assert.Equal((double)(int)at.X, lua("r.leftUpScreen"));
             Assert.Equal((double)(int)at.X, lua("r.rightDownScreen"));
             Assert.Equal((double)(int)at.X, lua("r.rightUpScreen"));
-
-            // The hooks a level start does not clear are left for no other level to call.
-            mGame.Do(() => Game.Instance.Lua.DoString("OnAsteroidSelected = nil OnAsteroidClicked = nil OnMouseLeftClicked = nil OnMouseRightClicked = nil OnMouseLeftDown = nil OnMouseLeftUp = nil OnMouseRightDown = nil OnMouseRightUp = nil OnMouseLeftDownScreen = nil OnMouseLeftUpScreen = nil OnMouseRightDownScreen = nil OnMouseRightUpScreen = nil"));
             Globals.P.ArenaUnlockMask = arenas;
+
+            // The next level starts with none of this script's hooks.
+            game = level.Start(Game.LevelType.Campaign, 1, "Level_01", 1);
+            Assert.Null(lua("OnMouseLeftDown"));
+            mGame.Until(() => game.GetDialogActive());
+            mGame.Do(() => LevelDriver.AnswerDialogs());
+            level.Resign();
         }
 
         [Fact]

@@ -450,6 +450,7 @@ namespace Eufloria
 			Game.Instance.Lua.DoString("LevelLogic = nil");
 			Game.Instance.Lua.DoString("LevelDraw = nil");
 			Game.Instance.Lua.DoString("ScreenDraw = nil");
+			Game.Instance.Lua.DoString("OnAsteroidSelected = nil OnAsteroidClicked = nil OnMouseLeftClicked = nil OnMouseRightClicked = nil OnMouseLeftDown = nil OnMouseLeftUp = nil OnMouseRightDown = nil OnMouseRightUp = nil OnMouseLeftDownScreen = nil OnMouseLeftUpScreen = nil OnMouseRightDownScreen = nil OnMouseRightUpScreen = nil");
 			RegisterLuaFunctions();
 
 			if (levelType == Game.LevelType.Custom)
