@@ -222,6 +222,15 @@ namespace Jalromex.UI
 			return base.HandleInput(keys, mouse);
 		}
 
+		public override void Update()
+		{
+			// Characters HandleInput did not read this frame (the box hidden or without the
+			// focus) were not typed for it.
+			char c = '.';
+			while (mKeyboard.Read(ref c)) { }
+			base.Update();
+		}
+
 		void OnBackspacePressed()
 		{
 			if (mText == null)
