@@ -239,7 +239,7 @@ namespace Jalromex.Drawing
 			char[] delims = { '/', '\\' };
 			// Throws if the name has no slash or backslash, because LastIndexOfAny returns -1.
 			string path = file.Substring( 0, file.LastIndexOfAny( delims ) );
-			path += '\\';
+			path += '/';
 			return path;
 		}
 
