@@ -229,7 +229,7 @@ namespace Eufloria
                         {
                             // Scroll runs even when the error path throws, so the latest output
                             // stays in view.
-                            mConsole.ScrollBarY.Scroll(1);
+                            mConsole.ScrollBarY.Scroll(1.0f);
                         }
                     }
                 }
