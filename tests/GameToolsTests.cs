@@ -30,6 +30,45 @@ namespace Tests
         [DllImport("libX11.so.6")]
         static extern int XResizeWindow(IntPtr display, IntPtr window, uint width, uint height);
 
+        [DllImport("libX11.so.6")]
+        static extern int XPutBackEvent(IntPtr display, byte[] xevent);
+
+        [DllImport("libX11.so.6")]
+        static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
+
+        /// <summary>
+        /// SDL_SysWMinfo: the version asked for, the subsystem, then for X11 the display (at 8),
+        /// the drawing window (16), two lock calls, the full-screen and the top-level window (48).
+        /// </summary>
+        static byte[] WMInfo()
+        {
+            byte[] info = new byte[64];
+            info[0] = 1;
+            info[1] = 2;
+            info[2] = 15;
+            Assert.Equal(1, SDL_GetWMInfo(info));
+            return info;
+        }
+
+        /// <summary>
+        /// Types a letter: its key press and release go on the queue of SDL's X connection, as the
+        /// X server sends them (an XKeyEvent: type, display and window at 24, keycode at 84).
+        /// </summary>
+        static void TypeLetter(char c)
+        {
+            byte[] info = WMInfo();
+            IntPtr display = (IntPtr)BitConverter.ToInt64(info, 8);
+            // Each event is put back in front of the queue, so the release goes first.
+            foreach (int type in new[] { 3, 2 })
+            {
+                byte[] xevent = new byte[192];
+                BitConverter.GetBytes(type).CopyTo(xevent, 0);
+                Array.Copy(info, 8, xevent, 24, 16);
+                BitConverter.GetBytes((int)XKeysymToKeycode(display, (IntPtr)c)).CopyTo(xevent, 84);
+                XPutBackEvent(display, xevent);
+            }
+        }
+
         /// <summary>
         /// Holds the keys down for one tick, then lets them go.
         /// </summary>
@@ -78,8 +117,12 @@ namespace Tests
         [Fact]
         public void ConsoleRunsLuaShowsResultsErrorsAndTypesAndBlocksGameKeys()
         {
+            // A letter typed for the game is not kept for the console.
+            mGame.Do(() => TypeLetter('w'));
+            mGame.Ticks(1);
             Tap(Key.BackQuote);
             Assert.False(Game.Console.Hidden);
+            Assert.Null(((TextEntryWidget)Member(Game.Console, "mTextEntry")).Text);
 
             Assert.Equal("3", ConsoleRun("return 1 + 2").Last());
             Assert.Contains("unexpected symbol", ConsoleRun("return (").Last());
@@ -270,13 +313,7 @@ namespace Tests
         {
             mGame.Do(() =>
             {
-                // SDL_SysWMinfo: the version asked for, the subsystem, then for X11 the display,
-                // the drawing window, two lock calls, the full-screen and the top-level window.
-                byte[] info = new byte[64];
-                info[0] = 1;
-                info[1] = 2;
-                info[2] = 15;
-                Assert.Equal(1, SDL_GetWMInfo(info));
+                byte[] info = WMInfo();
                 XResizeWindow((IntPtr)BitConverter.ToInt64(info, 8), (IntPtr)BitConverter.ToInt64(info, 48), (uint)width, (uint)height);
             });
             mGame.Until(() => Game.Instance.ScreenWidth == width && Game.Instance.ScreenHeight == height);
