@@ -31,9 +31,21 @@ namespace Tests
         [Fact]
         public void QuitSavesTheSettings()
         {
+            string settings = Path.Combine(mGame.Folder, "Resources/user.settings");
+            string stats = Path.Combine(mGame.Folder, "Resources/stats.bin");
+            File.Delete(settings);
+            File.Delete(stats);
+
+            // Cancel returns to the main menu; OK ends the program.
+            PlayerClicks(Game.GetString("Quit"));
+            PlayerClicks(Game.GetString("Cancel"));
+            mGame.Do(() => Assert.False(Game.Instance.FrontEnd.MainMenu.Hidden));
+            PlayerClicks(Game.GetString("Quit"));
+            PlayerClicks(Game.GetString("OK"));
+            // Only waits: the game is already stopping.
             mGame.Quit();
-            Assert.True(File.Exists(Path.Combine(mGame.Folder, "Resources/user.settings")));
-            Assert.True(File.Exists(Path.Combine(mGame.Folder, "Resources/stats.bin")));
+            Assert.True(File.Exists(settings));
+            Assert.True(File.Exists(stats));
         }
     }
 }

@@ -38,6 +38,9 @@ namespace Tests
             Folder = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
             CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_Eufloria/Resources"), Path.Combine(Folder, "Resources"));
             Directory.SetCurrentDirectory(Folder);
+            // The main menu's update check downloads the version file: no test may reach the
+            // network, so its requests go to a closed local port and fail, as offline.
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:9");
 
             mThread = new Thread(() =>
             {

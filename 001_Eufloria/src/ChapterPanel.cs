@@ -81,7 +81,8 @@ namespace Eufloria
                         new System.Drawing.Rectangle(x, 0, n, n));
                     AddWidget(butSmall);
                     mButtons[i] = butSmall;
-                    butSmall.AnchorH = AnchorH.Centre;
+                    // Left free so the row position x holds; centring would stack all five.
+                    butSmall.AnchorH = AnchorH.Free;
                     butSmall.AnchorV = AnchorV.Centre;
                     butSmall.Text = num.ToString();
                     butSmall.TextSize = 2.0f;

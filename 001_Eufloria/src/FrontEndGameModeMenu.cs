@@ -151,6 +151,7 @@ namespace Eufloria
                 // Make confirm window appear
                 mConfirmWindow.Type = msg.Type;
                 mConfirmWindow.Show();
+                Manager.MoveWindowToTop(mConfirmWindow);
                 Hide();
             }
             return base.ReceiveMessage(SourceWidget, message);

@@ -80,7 +80,9 @@ namespace Eufloria
                 Button o = new Button(Game.UI, this, new Rectangle(labelWidth + chapter * w, y, w, 64));
                 AddWidget(o);
                 o.AnchorH = AnchorH.Left;
+                o.AnchorOffsetLeft = (uint)o.X;
                 o.AnchorV = AnchorV.Top;
+                o.AnchorOffsetTop = (uint)y;
                 // Chapters are numbered from 1 in the setting keys and on the buttons, while the
                 // loop counts from 0.
                 int blah = chapter + 1;
@@ -117,7 +119,9 @@ namespace Eufloria
             Button arenaButton = new Button(Game.UI, this, new Rectangle(labelWidth + (int)(w * 2.5f) - 100, y, 200, 64));
             AddWidget(arenaButton);
             arenaButton.AnchorH = AnchorH.Left;
+            arenaButton.AnchorOffsetLeft = (uint)arenaButton.X;
             arenaButton.AnchorV = AnchorV.Top;
+            arenaButton.AnchorOffsetTop = (uint)y;
             arenaButton.Text = Game.GetString("UnlockAll");
             arenaButton.TextSize = 2.0f;
             if (Globals.P.UnlockArenas == 0)
@@ -144,7 +148,9 @@ namespace Eufloria
             Button DarkModeButton = new Button(Game.UI, this, new Rectangle(labelWidth + (int)(w * 2.5f) - 100, y, 200, 64));
             AddWidget(DarkModeButton);
             DarkModeButton.AnchorH = AnchorH.Left;
+            DarkModeButton.AnchorOffsetLeft = (uint)DarkModeButton.X;
             DarkModeButton.AnchorV = AnchorV.Top;
+            DarkModeButton.AnchorOffsetTop = (uint)y;
             DarkModeButton.Text = Game.GetString("Unlock");
             DarkModeButton.TextSize = 2.0f;
             if (Globals.P.UnlockDarkMode == 0)
