@@ -126,12 +126,14 @@ namespace Tests
 
             Assert.Equal("3", ConsoleRun("return 1 + 2").Last());
             Assert.Contains("unexpected symbol", ConsoleRun("return (").Last());
-            // An imported type is listed by its members, and the view follows the output.
-            List<string> lines = ConsoleRun("Globals");
-            Assert.Contains("{cbb99ff}Register{cFFFFFF}", lines);
+            // An imported type is listed by its members.
+            Assert.Contains("{cbb99ff}Register{cFFFFFF}", ConsoleRun("Globals"));
+            // The view follows the output: sixty values, one a line, end in view.
+            List<string> lines = ConsoleRun("return (\".\"):rep(60):byte(1, -1)");
             TextWidget text = (TextWidget)Member(Game.Console, "mConsole");
-            int first = (int)(text.ScrollBarY.StartY / (Game.Font.LineHeight * text.TextScale));
-            Assert.True(first + (int)(text.Height / (Game.Font.LineHeight * text.TextScale)) >= lines.Count);
+            float line = Game.Font.LineHeight * text.TextScale;
+            int first = (int)Math.Ceiling(text.ScrollBarY.StartY / line);
+            Assert.True(first + (int)(text.Height / line) >= lines.Count);
 
             // The game's keys (A moves the camera left) are off while the console is open.
             bool held = true;

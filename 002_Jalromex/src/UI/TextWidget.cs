@@ -160,7 +160,7 @@ namespace Jalromex.UI
             {
                 // Converts the scroll position in pixels to the first visible line index, e.g.
                 // StartY 45 with line height 15 gives line 3.
-                scrollbarOffset = (int)((float)mScrollBarY.StartY / LineHeight);
+                scrollbarOffset = (int)Math.Ceiling((float)mScrollBarY.StartY / LineHeight);
             }
 
             int current = scrollbarOffset;
