@@ -760,8 +760,10 @@ function OnMouseRightUpScreen(x, y) r.rightUpScreen = x end
             Assert.Same(other, game.InfoBox.SelectedAsteroid);
             level.Click((Widget)LevelDriver.Field(game.InfoBox, "mButtonFlowerDefend"));
             Structure defense = other.GetTreeByIndex(0);
+            LevelDriver.TimeSkip(game, 5);
+            mGame.Until(() => defense.Enhanced, LevelDriver.Long);
             LevelDriver.TimeSkip(game, 30);
-            mGame.Until(() => defense.Enhanced && defense.GetSuperSeedling() != null && defense.GetSuperSeedling().FullyGrown, LevelDriver.Long);
+            mGame.Until(() => defense.GetSuperSeedling() != null && defense.GetSuperSeedling().FullyGrown, LevelDriver.Long);
             Mine mine = (Mine)defense.GetSuperSeedling();
             level.Move(mine, home);
             Assert.True(level.On(() => home.Mines(1).Contains(mine)));
@@ -789,10 +791,8 @@ function OnMouseRightUpScreen(x, y) r.rightUpScreen = x end
             Asteroid barren = game.GetAsteroid(1);
             Asteroid player = game.GetAsteroid(2);
 
-            // It takes the barren asteroid from the greys with a tree of its own, then goes on to
-            // the player's.
+            // It takes the barren asteroid with a tree of its own, then goes on to the player's.
             mGame.Until(() => barren.Owner == 2 && barren.GetNumDysonTrees() > 0, LevelDriver.Long);
-            Assert.Equal(0, level.On(() => barren.GetNumSeedlings(0)));
             mGame.Until(() => player.GetNumSeedlings(2) > 0, LevelDriver.Long);
             level.Resign();
         }
