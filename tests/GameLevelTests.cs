@@ -779,20 +779,20 @@ function OnMouseRightUpScreen(x, y) r.rightUpScreen = x end
             string map = level.WriteMap("LevelTestAI",
                 "<DysonSettings version=\"0.3\">" +
                 "<asteroid pos=\"0,0\" attribs=\"0.5,0.5,0.5\" owner=\"2\" trees=\"1,0\" seedlings=\"60\" />" +
-                "<asteroid pos=\"1500,0\" attribs=\"0.5,0.5,0.5\" owner=\"0\" seedlings=\"3\" />" +
-                "<asteroid pos=\"3000,0\" attribs=\"0.5,0.5,0.5\" owner=\"1\" trees=\"1,0\" />" +
+                "<asteroid pos=\"1200,0\" attribs=\"0.5,0.5,0.5\" owner=\"0\" seedlings=\"3\" />" +
+                "<asteroid pos=\"2400,0\" attribs=\"0.5,0.5,0.5\" owner=\"1\" trees=\"1,0\" />" +
                 "<empire team=\"2\" grace=\"0\" />" +
                 "<win if=\"Team 1 owns more 100 asteroids\" />" +
                 "<lose if=\"Team 1 owns more 100 asteroids\" />" +
                 "</DysonSettings>",
                 "function LevelSetup() AddAsteroidRing(0, 0, 0, 0, 0) end\n" +
                 "function LevelLogic() end\n");
-            ColonyGame game = level.Start(Game.LevelType.Custom, -1, map, 8);
+            ColonyGame game = level.Start(Game.LevelType.Custom, -1, map, 6);
             Asteroid barren = game.GetAsteroid(1);
             Asteroid player = game.GetAsteroid(2);
 
             // It takes the barren asteroid with a tree of its own, then goes on to the player's.
-            mGame.Until(() => barren.Owner == 2 && barren.GetNumDysonTrees() > 0, LevelDriver.Long);
+            mGame.Until(() => barren.Owner == 2 && barren.GetNumTrees() > 0, LevelDriver.Long);
             mGame.Until(() => player.GetNumSeedlings(2) > 0, LevelDriver.Long);
             level.Resign();
         }
