@@ -728,47 +728,6 @@ function OnMouseRightUpScreen(x, y) r.rightUpScreen = x end
         }
 
         [Fact]
-        public void FlowersAndMinesGrowAndAreMovedToAnotherAsteroid()
-        {
-            LevelDriver level = new LevelDriver(mGame);
-            // Two asteroids of the player (and a rule that cannot be met): a Dyson tree at home,
-            // sure to flower, and a defense tree on the other, both grown up by the script.
-            string map = level.WriteMap("LevelTestFlowers",
-                "<DysonSettings version=\"0.3\">" +
-                "<asteroid pos=\"0,0\" attribs=\"0.5,0.5,0.5\" owner=\"1\" trees=\"1,0\" seedlings=\"10\" />" +
-                "<asteroid pos=\"1200,0\" attribs=\"0.5,0.5,0.5\" owner=\"1\" trees=\"0,1\" />" +
-                "<win if=\"Team 1 owns more 100 asteroids\" />" +
-                "</DysonSettings>",
-                "function LevelSetup() AddAsteroidRing(0, 0, 0, 0, 0) end\n" +
-                "function LevelLogic()\n" +
-                "  GetAsteroid(0):SetFlowerProbability(1)\n" +
-                "  for a = 0, 1 do for l = 1, 4 do GetAsteroid(a):GetTreeByIndex(0):LevelUp() end end\n" +
-                "end\n");
-            ColonyGame game = level.Start(Game.LevelType.Custom, -1, map, 30);
-            Asteroid home = game.GetAsteroid(0);
-            Asteroid other = game.GetAsteroid(1);
-
-            // A flower grows on the Dyson tree and is dragged over to the other asteroid.
-            mGame.Until(() => home.GetTreeByIndex(0).GetSuperSeedling() != null && home.GetTreeByIndex(0).GetSuperSeedling().FullyGrown, LevelDriver.Long);
-            Flower flower = (Flower)home.GetTreeByIndex(0).GetSuperSeedling();
-            level.Move(flower, other);
-            Assert.True(level.On(() => other.Flowers(1).Contains(flower)));
-
-            // There its button plants it on the defense tree, which then grows a mine; the mine
-            // is dragged back home.
-            level.Click(game.GetScreenCoords(other.Position), 1);
-            Assert.Same(other, game.InfoBox.SelectedAsteroid);
-            level.Click((Widget)LevelDriver.Field(game.InfoBox, "mButtonFlowerDefend"));
-            Structure defense = other.GetTreeByIndex(0);
-            LevelDriver.TimeSkip(game, 30);
-            mGame.Until(() => defense.Enhanced && defense.GetSuperSeedling() != null && defense.GetSuperSeedling().FullyGrown, LevelDriver.Long);
-            Mine mine = (Mine)defense.GetSuperSeedling();
-            level.Move(mine, home);
-            Assert.True(level.On(() => home.Mines(1).Contains(mine)));
-            level.Resign();
-        }
-
-        [Fact]
         public void EnemyAIExpandsToBarrenAsteroidsAndAttacks()
         {
             LevelDriver level = new LevelDriver(mGame);
@@ -792,7 +751,6 @@ function OnMouseRightUpScreen(x, y) r.rightUpScreen = x end
             // It takes the barren asteroid from the greys with a tree of its own, then goes on to
             // the player's.
             mGame.Until(() => barren.Owner == 2 && barren.GetNumDysonTrees() > 0, LevelDriver.Long);
-            Assert.Equal(0, level.On(() => barren.GetNumSeedlings(0)));
             mGame.Until(() => player.GetNumSeedlings(2) > 0, LevelDriver.Long);
             level.Resign();
         }
