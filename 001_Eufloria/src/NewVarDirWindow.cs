@@ -142,11 +142,17 @@ namespace Eufloria
 
         /// <summary>
         /// Values can change while the window is open, so the button texts, the title and the save
-        /// file are refreshed every frame; entries added to the directory since it was listed
-        /// list it again.
+        /// file are refreshed every frame it is shown; entries added to the directory since it was
+        /// listed list it again.
         /// </summary>
         public override void Update()
         {
+            if (Hidden)
+            {
+                base.Update();
+                return;
+            }
+
             int first = 0;
             if (mDir.Parent != null)
             {

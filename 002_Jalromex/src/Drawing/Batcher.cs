@@ -47,13 +47,7 @@ namespace Jalromex.Drawing
         /// </summary>
         public Blitter Blitter(long crc)
         {
-            Blitter blitter;
-            if (!mBlitters.TryGetValue(crc, out blitter))
-            {
-                blitter = new Blitter(crc);
-                mBlitters.Add(crc, blitter);
-            }
-            return blitter;
+            return Find(mBlitters, crc);
         }
 
         public Blitter Blitter(TextureHandle handle)
@@ -66,11 +60,16 @@ namespace Jalromex.Drawing
         /// </summary>
         public Blitter AlphaBlitter(long crc)
         {
+            return Find(mAlphaBlitters, crc);
+        }
+
+        static Blitter Find(Dictionary<long, Blitter> blitters, long crc)
+        {
             Blitter blitter;
-            if (!mAlphaBlitters.TryGetValue(crc, out blitter))
+            if (!blitters.TryGetValue(crc, out blitter))
             {
                 blitter = new Blitter(crc);
-                mAlphaBlitters.Add(crc, blitter);
+                blitters.Add(crc, blitter);
             }
             return blitter;
         }
@@ -88,19 +87,10 @@ namespace Jalromex.Drawing
                     translucent = true;
             }
 
-            Blitter blitter;
-            if (translucent)
-            {
-                blitter = AlphaBlitter(texture);
-                if (!mAlphaPending.Contains(blitter))
-                    mAlphaPending.Add(blitter);
-            }
-            else
-            {
-                blitter = Blitter(texture);
-                if (!mPending.Contains(blitter))
-                    mPending.Add(blitter);
-            }
+            Blitter blitter = translucent ? AlphaBlitter(texture) : Blitter(texture);
+            List<Blitter> pending = translucent ? mAlphaPending : mPending;
+            if (!pending.Contains(blitter))
+                pending.Add(blitter);
 
             blitter.Draw(verts, texcoords, colors);
         }
