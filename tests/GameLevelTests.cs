@@ -471,6 +471,41 @@ namespace Tests
         }
 
         [Fact]
+        public void EachLevelStartsFromTheDefaultSettingsOrItsMapsOwn()
+        {
+            LevelDriver level = new LevelDriver(mGame);
+            foreach (int classic in new[] { 0, 1 })
+            {
+                mGame.Do(() => Globals.P.ClassicSettings = classic);
+                // Dark matter raises the flower chance and hurries the AIs on...
+                level.Start(Game.LevelType.DarkMode, 4, "Level_04", 1);
+                Assert.Equal(8, Globals.AI.MinAttackTime);
+                level.Resign();
+                // ...for its own level only.
+                level.Start(Game.LevelType.Campaign, 1, "Level_01", 1);
+                Assert.Equal(0.1f, Globals.Structures.FlowerProbability);
+                Assert.Equal(15, Globals.AI.MinAttackTime);
+                mGame.Until(() => LevelDriver.AnswerDialogs());
+                level.Resign();
+            }
+            mGame.Do(() => Globals.P.ClassicSettings = 0);
+
+            // A custom map's settings, named as the settings editor saves them, hold for that
+            // map, and only for it.
+            string map = level.WriteMap("LevelTestSettings",
+                "<DysonSettings version=\"0.3\"><dir name=\"AI\"><dir name=\"MINATTACKTIME\" type=\"float\" value=\"3\" /></dir>" +
+                "<asteroid pos=\"0,0\" attribs=\"0.5,0.5,0.5\" owner=\"1\" trees=\"1,0\" seedlings=\"20\" /></DysonSettings>",
+                "function LevelSetup() end\nfunction LevelLogic() end\n");
+            level.Start(Game.LevelType.Custom, -1, map, 1);
+            Assert.Equal(3, Globals.AI.MinAttackTime);
+            level.Resign();
+            level.Start(Game.LevelType.Campaign, 1, "Level_01", 1);
+            Assert.Equal(15, Globals.AI.MinAttackTime);
+            mGame.Until(() => LevelDriver.AnswerDialogs());
+            level.Resign();
+        }
+
+        [Fact]
         public void CustomMapPlaysWithItsScriptAndEvents()
         {
             LevelDriver level = new LevelDriver(mGame);

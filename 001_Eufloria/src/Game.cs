@@ -1290,6 +1290,10 @@ namespace Eufloria{
             {
                 mOptionsWindow.Hide();
 
+                // Defaults are reloaded before the level's own settings are merged and the level
+                // is constructed, so one level's settings do not carry into the next.
+                ReloadDefaults();
+
                 bool loaded = playanyway;
                 // A .level file is loaded into Vada. A .lua file is only checked for existence. If
                 // neither exists, the level runs only when playanyway is set.
@@ -1318,9 +1322,6 @@ namespace Eufloria{
 
                 if (loaded || playanyway)
                 {
-                    // Defaults are reloaded before the level is constructed, so one level's
-                    // settings do not carry into the next.
-                    ReloadDefaults();
                     mFrontEnd.Leave();
                     mDataRecorder.ClearLevelSpecificData();
                     mGame = new ColonyGame(levelType, levelIndex, filename, mAttractMode);
