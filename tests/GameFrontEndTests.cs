@@ -116,6 +116,30 @@ namespace Tests
         }
 
         [Fact]
+        public void BrokenOrVanishedCustomMapShowsItsErrorOverTheMenu()
+        {
+            string maps = Path.Combine(mGame.Folder, "Resources/Maps");
+            PlayerClicks(Game.GetString("CustomMap"));
+            File.WriteAllText(Path.Combine(maps, "Broken.level"), "<DysonSettings version=\"0.3\">" +
+                "<asteroid pos=\"0,0\" attribs=\"0.5,0.5,0.5\" owner=\"1\" trees=\"1,0\" seedlings=\"20\" /><asteroid pos=\"2500,0\"");
+            File.WriteAllText(Path.Combine(maps, "Gone.lua"), "");
+            // Listed, then deleted before the list is read again.
+            mGame.Until(() => ShownButtonTexts(Shown<FrontEndCustomLevelMenu>()).Contains("Gone"));
+            File.Delete(Path.Combine(maps, "Gone.lua"));
+            foreach (string map in new[] { "Gone", "Broken" })
+            {
+                PlayerClicks(map);
+                // The error is seen once the fade to the level is undone, and the game goes on.
+                mGame.Until(() => LevelDriver.Dialogs().Count > 0 && Game.Instance.Fader.Ready && (float)LevelDriver.Field(Game.Instance.Fader, "mAlpha") == 0);
+                mGame.Ticks(5);
+                mGame.Do(() => LevelDriver.AnswerDialogs());
+            }
+            // The broken level had left the menus: they show again from the main menu.
+            mGame.Until(() => !Game.Instance.FrontEnd.MainMenu.Hidden);
+            File.Delete(Path.Combine(maps, "Broken.level"));
+        }
+
+        [Fact]
         public void UnlockFeaturesTogglesTheUnlocksAndTheMenusFollow()
         {
             mGame.Do(() => Globals.P.SeenArenaIntro = 1);
@@ -163,6 +187,24 @@ namespace Tests
             });
             PlayerClicks("X");
             mGame.Until(() => !Game.UI.ContainsWindow("AchievementsViewer"));
+        }
+
+        [Fact]
+        public void OptionsSlidersKeepTheSettingsFromStartToStart()
+        {
+            PlayerClicks(Game.GetString("Options"));
+            // At each start the window's first update sets the sliders from the settings, and
+            // each update writes them back.
+            float[][] starts = new float[2][];
+            for (int start = 0; start < 2; start++)
+            {
+                mGame.Do(() => typeof(OptionsWindow).GetField("mFirstFrame", NonPublic).SetValue(Game.Instance.OptionsWindow, true));
+                mGame.Ticks(1);
+                mGame.Do(() => starts[start] = new[] { Globals.P.ToolTipWait, Globals.P.ToolTipWaitUI, Globals.P.MusicVolume, Globals.P.SoundEffectVolume, Globals.P.AsteroidVolume });
+            }
+            Assert.Equal(starts[0], starts[1]);
+            PlayerClicks(Game.GetString("Done"));
+            mGame.Until(() => !Game.Instance.FrontEnd.MainMenu.Hidden);
         }
 
         [Fact]

@@ -148,6 +148,19 @@ namespace Tests
         }
 
         [Fact]
+        public void EscapeTypesNothingIntoTheConsole()
+        {
+            // Escape, then a letter: only the letter is in the line.
+            Tap(Key.BackQuote);
+            mGame.Do(() => TypeLetter((char)0xff1b));
+            mGame.Do(() => TypeLetter('x'));
+            mGame.Ticks(1);
+            Assert.Equal("x", ((TextEntryWidget)Member(Game.Console, "mTextEntry")).Text);
+            Tap(Key.Return);
+            Tap(Key.BackQuote);
+        }
+
+        [Fact]
         public void DebugKeysOpenTheSettingsEditorGraphPreviewAndDataWindows()
         {
             Tap(Key.LeftControl, Key.D);

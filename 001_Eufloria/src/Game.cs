@@ -1317,6 +1317,8 @@ namespace Eufloria{
                         string s = string.Format(GetString("LevelNotFound"), filename);
                         mGeneralDialog = new Dialog(s, true, false);
                         mUI.AddWindow(mGeneralDialog);
+                        // Undoes FadeToLevel's fade-out, so the dialog is seen over the menu.
+                        GoToMainMenu();
                     }
                 }
 
@@ -1338,6 +1340,10 @@ namespace Eufloria{
                 mGeneralDialog = new Dialog(s, true, false);
                 mGeneralDialog.AlwaysOnTop = true;
                 mUI.AddWindow(mGeneralDialog);
+                // A level that failed halfway leaves no game for the entities to reach, and the
+                // front end it had left shows its main menu again.
+                GameEntity.CGame = null;
+                mFrontEnd.ReceiveMessage(null, new FrontEndEvent(FrontEnd.State.MainMenu));
                 GoToMainMenu();
             }
         }

@@ -128,7 +128,9 @@ namespace Jalromex.UI
         {
             // percent 0..1 spans the thumb's travel. Values outside that range are clamped by
             // CheckXPos.
-            mXPos = (int)((ScrollBarRegionWidth - mScrollButtonSize) * percent);
+            // Rounded to the nearest pixel, so a value AbsoluteX read off the bar scrolls back to
+            // the same pixel.
+            mXPos = (int)Math.Round((ScrollBarRegionWidth - mScrollButtonSize) * percent);
             CheckXPos();
         }
 

@@ -157,6 +157,7 @@ namespace Jalromex.UI
 							case '\a':
 							case '\t':
 							case '\v':
+							case '\x1b':
 								continue;
 							case '\b':
 								OnBackspacePressed();
