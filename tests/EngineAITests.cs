@@ -64,6 +64,19 @@ namespace Tests
         }
 
         [Fact]
+        public void AStarManagerUpdateSpendsOnlyItsBudget()
+        {
+            AstarManager<Cell> manager = new AstarManager<Cell>();
+            uint first = manager.Enqueue(MakeGrid(".#.", ".#.", "..."));
+            uint second = manager.Enqueue(MakeGrid(".#.", ".#.", "..."));
+            manager.Update(1);
+
+            // One expansion is not enough for the first path, and the second is not started.
+            Assert.Equal(PathStatus.Processing, manager.CheckStatus(first));
+            Assert.Equal(PathStatus.Pending, manager.CheckStatus(second));
+        }
+
+        [Fact]
         public void AStarWithNoPathReportsFailure()
         {
             AstarSolver<Cell> solver = new AstarSolver<Cell>();

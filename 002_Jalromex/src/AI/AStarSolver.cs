@@ -213,13 +213,14 @@ namespace Jalromex.AI
         public bool Process(ref int iterations)
         {
             // Process the AStar algorithm
-            int currIterations = 0;
-            while (currIterations < iterations && mCurrentStatus == Status.PROCESSING)
+            while (iterations > 0 && mCurrentStatus == Status.PROCESSING)
             {
                 // Grab the best node from the open list, put it on the closed list
                 AstarWorkingNode<NODE> best = mOpenList[0];
                 mOpenList.RemoveAt(0);
                 mClosedList.Add(best);
+                // Every expansion, the last one included, is taken off the caller's iterations.
+                --iterations;
                 // Check all possible neighbour nodes
                 List<NODE> neighbours = mPathSpec.AstarGetNodeNeighbours(best.Node);
                 foreach (NODE nb in neighbours)
@@ -316,10 +317,6 @@ namespace Jalromex.AI
                     return true;
 
                 }
-
-                // Only a full expansion counts as an iteration. With iterations of 5, at most 5
-                // nodes move to the closed list per call.
-                ++currIterations;
             } // for processing iterations
             // If we didn't find a path in these iterations, return true when path is finally available
             return mCurrentStatus == Status.RESULT_READY;
