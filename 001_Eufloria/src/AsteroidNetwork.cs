@@ -58,19 +58,20 @@ namespace Eufloria
             while (mIterationsLeftThisFrame > 0 && !done)
             {
                 // Steps at most 10 iterations at a time, never beyond what is left of the budget;
-                // Process reports through max how many it used.
+                // Process takes what it uses off max, and what is left of max is given back.
                 int max = 10;
                 if (max > mIterationsLeftThisFrame)
                     max = mIterationsLeftThisFrame;
+                mIterationsLeftThisFrame -= max;
                 if (mSolver.Process(ref max))
                 {
                     done = true;
                     rv = mSolver.GetFinishedPath();
-                    mIterationsLeftThisFrame -= max;
+                    mIterationsLeftThisFrame += max;
                 }
                 else
                 {
-                    mIterationsLeftThisFrame -= max;
+                    mIterationsLeftThisFrame += max;
                 }
             }
             
