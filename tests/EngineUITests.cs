@@ -211,6 +211,26 @@ namespace Tests
             Assert.Same(second, window.CurrentTab);
         }
 
+        [Fact]
+        public void TabWindowDrawsItsSelectedPane()
+        {
+            UI ui = NewUI();
+            // A half-transparent window image lets the pane drawn under the window show through.
+            ui.SetBaseWindowImage(new GraphicBox(GLWindow.NewSurface(16, 16, Color.FromArgb(128, 255, 255, 255)), 4));
+            TabWindow window = new TabWindow(ui, null, new Rectangle(0, 20, 150, 100));
+            ui.AddWindow(window);
+            window.AddTab(new TabPane(ui, window, new Rectangle(0, 40, 150, 60)) { Title = "A" }, true);
+            window.AddTab(new TabPane(ui, window, new Rectangle(0, 40, 150, 60)) { Title = "B" });
+            for (int i = 0; i < 60; i++)
+                Frame(ui, 0, 0, false);
+
+            GLWindow.Clear();
+            ui.Draw();
+            // Window alone gives half white; the selected pane under it adds a quarter more.
+            GLWindow.AssertColour(Color.FromArgb(128, 128, 128), GLWindow.ReadPixel(75, 40));
+            GLWindow.AssertColour(Color.FromArgb(191, 191, 191), GLWindow.ReadPixel(75, 100));
+        }
+
         class Caller : Pane
         {
             public string Chosen = null;

@@ -98,6 +98,7 @@ namespace Jalromex.UI
 			{
 				mTabPanes[i].TabX = tabX;
 				mTabPanes[i].Selected = (i == mSelectedTab);
+				mTabPanes[i].Update();
 				
 				// Tabs overlap by one pixel so adjacent borders share a column; widths 40 and 40
 				// give X 2 and 41.
