@@ -269,5 +269,22 @@ namespace Tests
             Assert.False(ui.ContainsWindow("FileDialog"));
             Directory.Delete(folder, true);
         }
+
+        [Fact]
+        public void FileDialogSelectWithAnEmptyEntryDoesNothing()
+        {
+            UI ui = NewUI();
+            Caller caller = new Caller(ui);
+            FileDialog dialog = new FileDialog(ui, null, caller, new Rectangle(0, 0, 150, 110));
+            ui.AddWindow(dialog);
+            dialog.BasePath = Path.GetTempPath();
+            Frame(ui, 0, 0, false);
+
+            // SELECT sits in the pane's bottom-right corner, right of the file name entry.
+            Rectangle pane = dialog.Pane.WorldRect;
+            Click(ui, pane.Right - 5, pane.Bottom - 5);
+            Assert.Null(caller.Chosen);
+            Assert.True(ui.ContainsWindow("FileDialog"));
+        }
     }
 }

@@ -338,7 +338,7 @@ namespace Jalromex.UI
             if (message is FileDialogFinish)
             {
                 // The SELECT button does nothing while the entry is empty.
-                if (this.mTextEntryWidget.Text.Length > 0)
+                if (!string.IsNullOrEmpty(this.mTextEntryWidget.Text))
                     this.Completed();
             }
 
