@@ -67,12 +67,8 @@ namespace Eufloria
                 {
                     done = true;
                     rv = mSolver.GetFinishedPath();
-                    mIterationsLeftThisFrame += max;
                 }
-                else
-                {
-                    mIterationsLeftThisFrame += max;
-                }
+                mIterationsLeftThisFrame += max;
             }
             
             // Clears the solver so the next request starts fresh whether or not this one finished.
