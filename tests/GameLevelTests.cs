@@ -490,10 +490,9 @@ namespace Tests
             }
             mGame.Do(() => Globals.P.ClassicSettings = 0);
 
-            // A custom map's settings, named as the settings editor saves them, hold for that
-            // map, and only for it.
+            // A custom map's settings hold for that map, and only for it.
             string map = level.WriteMap("LevelTestSettings",
-                "<DysonSettings version=\"0.3\"><dir name=\"AI\"><dir name=\"MINATTACKTIME\" type=\"float\" value=\"3\" /></dir>" +
+                "<DysonSettings version=\"0.3\"><dir name=\"AI\"><dir name=\"MinAttackTime\" type=\"float\" value=\"3\" /></dir>" +
                 "<asteroid pos=\"0,0\" attribs=\"0.5,0.5,0.5\" owner=\"1\" trees=\"1,0\" seedlings=\"20\" /></DysonSettings>",
                 "function LevelSetup() end\nfunction LevelLogic() end\n");
             level.Start(Game.LevelType.Custom, -1, map, 1);

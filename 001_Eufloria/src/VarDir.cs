@@ -180,8 +180,9 @@ namespace Eufloria
         /// </summary>
         public void Load(XmlElement node)
         {
-            // Assigning through Name keeps the CRC in step with the loaded name.
-            Name = node.GetAttribute("name");
+            // Assigning through Name keeps the CRC in step with the loaded name, uppercased as
+            // GetDir stores and looks names up.
+            Name = node.GetAttribute("name").ToUpper();
             
             string temp = node.GetAttribute("type");
             // An element without a "type" attribute keeps this node's current type and value.
@@ -370,8 +371,7 @@ namespace Eufloria
         /// <returns></returns>
         public VarDir GetDir(string name)
         {
-            // Names are stored uppercased, so "Audio" and "AUDIO" refer to the same child. Nodes
-            // renamed later through Name are not uppercased and can then fail to match.
+            // Names are stored uppercased, so "Audio" and "AUDIO" refer to the same child.
             name = name.ToUpper();
             foreach (VarDir dir in mDirs)
             {
