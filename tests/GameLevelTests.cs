@@ -805,6 +805,43 @@ function OnMouseRightUpScreen(x, y) r.rightUpScreen = x end
         }
 
         [Fact]
+        public void FullAsteroidRefusesATreeAndRemovingSeedlingsPassesOverPlantingOnes()
+        {
+            LevelDriver level = new LevelDriver(mGame);
+            string map = level.WriteMap("LevelTestFull",
+                "<DysonSettings version=\"0.3\">" +
+                "<asteroid pos=\"0,0\" attribs=\"0.5,0.5,0.5\" owner=\"1\" seedlings=\"3\" />" +
+                "<win if=\"Team 1 owns more 100 asteroids\" />" +
+                "</DysonSettings>",
+                "function LevelSetup() AddAsteroidRing(0, 0, 0, 0, 0) end\n" +
+                "function LevelLogic() end\n");
+            ColonyGame game = level.Start(Game.LevelType.Custom, -1, map, 1);
+            Asteroid home = game.GetAsteroid(0);
+
+            // A small asteroid has room for a few roots only: a tree past them is refused.
+            Assert.Null(level.On(() =>
+            {
+                home.Radius = 20;
+                home.TreeCap = 40;
+                Structure tree = null;
+                for (int i = 0; i < 40; i++)
+                    tree = home.AddDysonTree();
+                return tree;
+            }));
+
+            // Seedlings that are planting are passed over: the one that is not is removed.
+            mGame.Until(() => home.GetNumSeedlings(1) == 3);
+            mGame.Do(() => { home.Seedlings(1)[0].Plant(home.Position); home.Seedlings(1)[1].Plant(home.Position); });
+            Assert.Equal(new[] { Agent.State.Plant, Agent.State.Plant, Agent.State.Dead }, level.On(() =>
+            {
+                List<Agent> seedlings = home.Seedlings(1).ToList();
+                home.RemoveSeedlings(1, 1);
+                return seedlings.Select(s => s.StateMachine.GetCurrentStateName()).ToArray();
+            }));
+            level.Resign();
+        }
+
+        [Fact]
         public void EnemyAIExpandsToBarrenAsteroidsAndAttacks()
         {
             LevelDriver level = new LevelDriver(mGame);

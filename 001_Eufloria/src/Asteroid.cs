@@ -1625,7 +1625,7 @@ class Asteroid : GameEntity
 
                 // Tries up to 32 evenly spaced angles from a random start. A spot is rejected if
                 // any node lies within sqrt(200), about 14 units. Returns null when all attempts
-                // fail, and AddStructure then dereferences that node.
+                // fail.
                 found = true;
 
                 foreach (RootNode node in mSurfaceNodes)
@@ -1702,6 +1702,10 @@ class Asteroid : GameEntity
         if (mStructures.Count < mTreeCap)
         {
             RootNode node = GetSurfaceNode();
+            if (node == null)
+            {
+                return null;
+            }
             node.Owner = owner;
             Vector3f pos = node.Position;
 
@@ -2211,23 +2215,32 @@ class Asteroid : GameEntity
         for (int i = 0; i < num; ++i)
         {
             // Starts at a random index and walks forward with wraparound until it finds a seedling
-            // that is neither dead nor planting. Because num never exceeds the cached non-planting
-            // count, the loop is expected to terminate, but it will spin if every listed seedling
-            // is dead or planting.
-            int attempts = Game.GameRandom.Next(c);
+            // that is neither dead nor planting. The search stops after one pass over the list if
+            // every listed seedling is dead or planting.
+            int count = mPresentSeedlings[faction].Count;
+            if (count == 0)
+            {
+                break;
+            }
+            int attempts = Game.GameRandom.Next(count);
+            int tries = 0;
             Agent seedling = null;
             do
             {
-                // Wraparound uses the cached count c rather than the list's current length, so the
-                // list must not shrink during this loop.
+                // Wraparound uses the list's current length.
                 seedling = mPresentSeedlings[faction][attempts];
                 attempts++;
-                if (attempts == c)
+                if (attempts >= count)
                 {
                     attempts = 0;
                 }
+                tries++;
             }
-            while (seedling.StateMachine.CurrentState.Name == Agent.State.Dead || seedling.StateMachine.CurrentState.Name == Agent.State.Plant);
+            while (tries < count && (seedling.StateMachine.CurrentState.Name == Agent.State.Dead || seedling.StateMachine.CurrentState.Name == Agent.State.Plant));
+            if (seedling.StateMachine.CurrentState.Name == Agent.State.Dead || seedling.StateMachine.CurrentState.Name == Agent.State.Plant)
+            {
+                break;
+            }
             seedling.Die();
         }
 
