@@ -1520,7 +1520,7 @@ namespace Eufloria
                         List<Asteroid> path = mGame.Network.GetPath(o, target, true, true, Owner);
                         if (path != null)
                         {
-                          int sendNum = (int)(mReinforcementGreed * n.GetNumSeedlings(Owner));
+                          int sendNum = (int)(mReinforcementGreed * o.GetNumSeedlings(Owner));
                           o.SendSeedlingsToTarget(Owner, sendNum, target);
 
                           DemoFocusOnAsteroids(o, target);
@@ -2105,7 +2105,7 @@ namespace Eufloria
               break;
           }
 
-          if (mOwnedAsteroids.Count < 0 && Grace(mOwnedAsteroids[rand2]) < 0)
+          if (mOwnedAsteroids.Count > 0 && Grace(mOwnedAsteroids[rand2]) < 0)
           {
             mOwnedAsteroids[rand2].SendSeedlingsToTarget(Owner, 1000, target);
 
