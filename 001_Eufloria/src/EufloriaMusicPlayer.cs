@@ -126,11 +126,12 @@ namespace Eufloria
                     mCurrentMusic.Dispose();
                 }
                 // With no colony game or music off, the tune stays -1 and nothing is played.
+                int previousTune = mCurrentTune;
                 mCurrentTune = -1;
 
                 if (Globals.P.MusicOn.Float != 0 && Game.Instance.ColonyGame != null)
                 {
-                    mCurrentTune++;
+                    mCurrentTune = previousTune + 1;
                     if (mCurrentTune == 14)
                     {
                         mCurrentTune = 1;
