@@ -28,6 +28,7 @@ namespace Eufloria.Generation
         {
             base.Reset();
             mPoints.Clear();
+            mDrawArray = null;
 
             // Seeds the first point at the turtle start, 400,450, since ResetCurrentState runs
             // inside base.Reset.
