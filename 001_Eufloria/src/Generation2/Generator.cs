@@ -63,6 +63,7 @@ namespace Eufloria.Generation2
             mHeight = (int)float.Parse(data[4]);
             mHalfHeight = mHeight / 2.0f;
             mHalfWidth = mWidth / 2.0f;
+            mNumSteps = (mXYSymmetry ? mWidth / 2 : mWidth) * mHeight;
 
             mLeft = (int)float.Parse(data[1]);
             mTop = (int)float.Parse(data[2]);
@@ -118,6 +119,8 @@ namespace Eufloria.Generation2
                     break;
 
                 default:
+                    if (mSurface.MustLock)
+                        mSurface.Unlock();
                     return true;
             }
 
@@ -145,8 +148,8 @@ namespace Eufloria.Generation2
         }
 
         /// <summary>
-        /// Divides by mNumSteps, which the constructor never sets, so this gives infinity or NaN
-        /// while it is zero.
+        /// Divides by mNumSteps, which stays zero when the constructor gets too few parameters, so
+        /// this gives infinity or NaN while it is zero.
         /// </summary>
         public float ProportionDone { get {return (float)mSteps / (float)mNumSteps;} }
 
