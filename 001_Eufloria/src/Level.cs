@@ -81,6 +81,12 @@ namespace Eufloria
 		void Reset()
 		{
 			mCurrentResult = EndResult.NotFinished;
+			mGreeting.Clear();
+			mWinConditions.Clear();
+			mWinMessage.Clear();
+			mLoseConditions.Clear();
+			mLoseMessage.Clear();
+			mEvents.Clear();
 			// Must match the refill value in Update so the first outcome also gets a 3 second
 			// delay.
 			mCountdownTimer = 3.0f;
