@@ -177,7 +177,7 @@ namespace Eufloria
             if (mLaunchTimer > Globals.Missiles.LaunchDuration && mCheckTimer < 0)
             {
                 mCheckTimer = Globals.Missiles.CheckTimer;
-                if (FindNearbySeedlings() > 0)
+                if (Active && FindNearbySeedlings() > 0)
                 {
                     Explode();
                 }
@@ -214,7 +214,7 @@ namespace Eufloria
             float trigger = Globals.Missiles.TriggerDistance * Globals.Missiles.TriggerDistance;
 
             // Compare squared distances so no square root is needed.
-            if (lengthsq < trigger)
+            if (Active && lengthsq < trigger)
             {
                 Explode();
             }
