@@ -166,7 +166,7 @@ namespace Eufloria
                 float fadediff = mMinFadeRender - mMinScaleRender;
                 // With the Circle values, fadediff is 0 because MinFade and MinScale are both 20,
                 // so this branch is never reached for them.
-                alpha = fadediff - (scale - mMinScaleRender) / fadediff;
+                alpha = 1 - (scale - mMinScaleRender) / fadediff;
             }
             else if (scale < mMaxFadeRender)
             {
