@@ -334,9 +334,8 @@ namespace Eufloria
                         if (mHeartbeatCounter > Utils.PI)
                             mHeartbeatCounter = Utils.PI;
                     }
-                    // This line assumes mSurfaceNode is not null once the root has finished
-                    // growing.
-                    Base.RealColour += (ColonyGame.GetFactionColour(mSurfaceNode.Owner) - Base.RealColour) * (float)Math.Sin(mHeartbeatCounter) * 0.1f;
+                    // Without a surface node, the structure's own owner gives the colour.
+                    Base.RealColour += (ColonyGame.GetFactionColour(mSurfaceNode != null ? mSurfaceNode.Owner : Owner) - Base.RealColour) * (float)Math.Sin(mHeartbeatCounter) * 0.1f;
                 }
 
 
