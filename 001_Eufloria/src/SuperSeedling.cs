@@ -464,8 +464,11 @@ namespace Eufloria
 
 			// This is our last resort!
 			mCurrentAsteroid = mGame.GetNearestAsteroid(Position);
-			// A seedling with no asteroid and no tree takes the owner of the nearest asteroid.
-			Owner = mCurrentAsteroid.Owner;
+			// A seedling with no asteroid and no tree sees through the nearest asteroid's mask.
+			if (mCurrentAsteroid != null)
+			{
+				AddVisibilityMask(mCurrentAsteroid.VisibilityMask);
+			}
 		}
 
 		/// <summary>
