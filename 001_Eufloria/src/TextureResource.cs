@@ -44,7 +44,8 @@ namespace Eufloria {
         public void Update( float time ) {
             // Once complete, only the fade-in runs. After alpha reaches 1, Update does nothing.
             if ( mCompleted ) {
-                if ( mAlpha < 1f ) { mAlpha += time * mFadeInSpeed; if ( mAlpha > 1f ) mAlpha = 1f; } else { return; }
+                if ( mAlpha < 1f ) { mAlpha += time * mFadeInSpeed; if ( mAlpha > 1f ) mAlpha = 1f; }
+                return;
             }
 
             if ( mCurrentGenerator != null ) {
