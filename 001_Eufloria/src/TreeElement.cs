@@ -289,7 +289,7 @@ namespace Eufloria
             mEndPosition += d * mCurrentLength;
 
             //Resolve any excessive wind force:
-            if (mParent != null && mExternalForce.LengthSquared > 0.0001f)
+            if (mParent != null && mHinge != null && mExternalForce.LengthSquared > 0.0001f)
             {
                 Vector3f excessForceDir = mExternalForce;
                 excessForceDir.Normalize();
