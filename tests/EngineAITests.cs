@@ -87,6 +87,17 @@ namespace Tests
             Assert.Throws<Exception>(() => solver.GetFinishedPath());
         }
 
+        [Fact]
+        public void AStarFromTheGoalItselfGivesTheOneNodePath()
+        {
+            AstarSolver<Cell> solver = new AstarSolver<Cell>();
+            GridSpec grid = MakeGrid(".", ".");
+            solver.RequestPath(grid);
+
+            Assert.True(solver.Process(100));
+            Assert.Equal(new List<Cell> { grid.StartNode }, solver.GetFinishedPath());
+        }
+
         enum Light { None, Red, Green }
 
         class TimedState : FiniteState<Light>

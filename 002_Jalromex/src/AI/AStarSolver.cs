@@ -198,7 +198,15 @@ namespace Jalromex.AI
             // The cost parameter is ignored
             float h = mPathSpec.AstarHeuristic(mPathSpec.StartNode);
             // The start node gets path length 1 and cost 0, whatever cost is passed.
-            mOpenList.Add(new AstarWorkingNode<NODE>(mPathSpec.StartNode, null, 0.0f, h));
+            AstarWorkingNode<NODE> startWN = new AstarWorkingNode<NODE>(mPathSpec.StartNode, null, 0.0f, h);
+            // A start node that already meets the goal gives a single-node path at once
+            if ((mPathSpec.EndNode != null) ? (mPathSpec.EndNode == mPathSpec.StartNode) : mPathSpec.AstarEndCondition(mPathSpec.StartNode))
+            {
+                mClosedList.Add(startWN);
+                FinishProcessing(startWN);
+                return;
+            }
+            mOpenList.Add(startWN);
         }
         // Process the astar algorithm, indicate the max number of iterations to run each call
         // return true if path found, false if still processing or no path
