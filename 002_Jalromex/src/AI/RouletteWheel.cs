@@ -37,14 +37,14 @@ namespace Jalromex.AI
     }
 
     /// <summary>
-    /// Degrading slices lose one unit of weight per pick and can fall to zero or below, which
+    /// Degrading slices lose one unit of weight per pick and can fall to zero, which
     /// removes them from later spins.
     /// </summary>
     public void OnOcurrance()
     {
       if (mDegrades)
       {
-        mWeight -= 1.0f; 
+        mWeight = Math.Max(0.0f, mWeight - 1.0f); 
       }
     }
 
