@@ -197,6 +197,9 @@ namespace Jalromex.Audio
         public int FadeSoundIn(string name, int ms, int loops)
         {
             int chanToPlay = mCurrentChannel;
+            if (mLoaded == false)
+                return chanToPlay;
+
             mChannels[chanToPlay].FadeIn(mSounds[name], ms, loops);
             SetChannelVolume(chanToPlay, 255);
             return chanToPlay;
