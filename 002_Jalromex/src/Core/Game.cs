@@ -51,12 +51,12 @@ namespace Jalromex.Core
         private static Jalromex.Input.MouseStateRecorder mMouse = new Jalromex.Input.MouseStateRecorder();
         private static Jalromex.Input.KeyboardStateRecorder mKeyboard = new Jalromex.Input.KeyboardStateRecorder();
         /// <summary>
-        /// All four pads are built with the same index 0 here.
+        /// Each of the four pads is built with its own index, 0 to 3.
         /// </summary>
         private static Jalromex.Input.Controller360 mJoy1 = new Jalromex.Input.Controller360(0);
-        private static Jalromex.Input.Controller360 mJoy2 = new Jalromex.Input.Controller360(0);
-        private static Jalromex.Input.Controller360 mJoy3 = new Jalromex.Input.Controller360(0);
-        private static Jalromex.Input.Controller360 mJoy4 = new Jalromex.Input.Controller360(0);
+        private static Jalromex.Input.Controller360 mJoy2 = new Jalromex.Input.Controller360(1);
+        private static Jalromex.Input.Controller360 mJoy3 = new Jalromex.Input.Controller360(2);
+        private static Jalromex.Input.Controller360 mJoy4 = new Jalromex.Input.Controller360(3);
 
         private bool mQuit = false;
         protected static TickEventArgs mTickArgs;
@@ -276,8 +276,8 @@ namespace Jalromex.Core
             mGlobalGameTime += mTickArgs.SecondsElapsed;
             mMouse.Update();
             // Mouse coordinates are shifted by the viewport offset each frame after polling.
-            mMouse.X += mViewportOffsetX;
-            mMouse.Y += mViewportOffsetY;
+            mMouse.X -= mViewportOffsetX;
+            mMouse.Y -= mViewportOffsetY;
             mKeyboard.Update();
             mJoy1.Update();
             mJoy2.Update();
