@@ -32,7 +32,7 @@ namespace Jalromex.Core
         public static List<int> RandomlyShare(Random rng, int total, int minShareSize, int maxShareSize)
         {
             //  Determine number of entries
-            int minEntries = total / maxShareSize;
+            int minEntries = (total + maxShareSize - 1) / maxShareSize;
             int maxEntries = total / minShareSize;
             
             int remainingTotal = total;
