@@ -306,7 +306,7 @@ namespace Jalromex.Drawing
 
                 mVertexCounter += 4;
             }
-            else
+            else if (mGotTexture)
             {
                 // Without GL the colour, zoom, flip, rotation and z arguments are not used.
                 Video.Screen.Blit(mSDLSurface, destRect, sourceRect);
@@ -555,6 +555,7 @@ namespace Jalromex.Drawing
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D, Gl.GL_TEXTURE_MIN_FILTER, mGlMinFilter);
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D, Gl.GL_TEXTURE_MAG_FILTER, mGlMagFilter);
             Gl.glHint(Gl.GL_PERSPECTIVE_CORRECTION_HINT, mGlPerspectiveCorrection);
+            Gl.glDepthMask(mGlWriteToDepthBuffer);
         }
 
 
