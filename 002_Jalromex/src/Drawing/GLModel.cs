@@ -2,6 +2,7 @@ namespace Jalromex.Drawing
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using Tao.OpenGl;
     using Jalromex.Core;
     using Jalromex.Drawing.Primitives;
@@ -23,9 +24,9 @@ namespace Jalromex.Drawing
 
         protected static string ExtractPathFromFilename(string file)
         {
-            // The file name must hold a '/' or '\\'; if it holds neither, LastIndexOfAny returns
-            // -1 and Substring throws.
-            string path = file.Substring(0, file.LastIndexOfAny(new char[2] { '/', '\\' }));
+            // A name with no '/' or '\\' is taken to be in the current folder.
+            int index = file.LastIndexOfAny(new char[2] { '/', '\\' });
+            string path = index < 0 ? "." : file.Substring(0, index);
             path = path + '\\';
             return path;
         }
@@ -135,22 +136,21 @@ namespace Jalromex.Drawing
                 if (chunks.Length <= 0) continue;
                 else if (chunks[0] == "usemtl")
                 {
-                    // Faces go into the mesh that is open when the next usemtl arrives, and that
-                    // usemtl names the mesh's material; faces after the last usemtl are never
-                    // added.
-                    if (newMesh != null)
+                    // Each usemtl closes the open mesh and starts a new one that takes its
+                    // material; the last mesh is added after all lines are read.
+                    if (newMesh != null && newMesh.mTrianglesByIndex.Count > 0)
                     {
-                        newMesh.mMaterialName = chunks[1];
                         meshes.Add(newMesh);
                     }
                     newMesh = new RawMesh();
+                    newMesh.mMaterialName = chunks[1];
                 }
                 else if (chunks[0] == "v")
                 {
                     float[] point = new float[3];
                     for (int i = 0; i < point.Length; i++)
                     {
-                        float.TryParse(chunks[i + 1], out point[i]);
+                        float.TryParse(chunks[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out point[i]);
                     }
                     // Z is negated to flip handedness; normals get the same flip.
                     vertices.Add(new Vector3f(point[0], point[1], -point[2]));
@@ -160,16 +160,16 @@ namespace Jalromex.Drawing
                     float[] normal = new float[3];
                     for (int i = 0; i < normal.Length; i++)
                     {
-                        float.TryParse(chunks[i + 1], out normal[i]);
+                        float.TryParse(chunks[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out normal[i]);
                     }
                     normals.Add(new Vector3f(normal[0], normal[1], -normal[2]));
                 }
                 else if (chunks[0] == "vt")
                 {
                     float[] tex = new float[3];
-                    for (int i = 0; i < tex.Length; i++)
+                    for (int i = 0; i < tex.Length && i + 1 < chunks.Length; i++)
                     {
-                        float.TryParse(chunks[i + 1], out tex[i]);
+                        float.TryParse(chunks[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out tex[i]);
                     }
                     uvs.Add(new Vector2f(tex[0], tex[1]));
                 }
@@ -203,6 +203,11 @@ namespace Jalromex.Drawing
                         newMesh.mTrianglesByIndex.Add(tri);
                     }
                 }
+            }
+
+            if (newMesh != null && newMesh.mTrianglesByIndex.Count > 0)
+            {
+                meshes.Add(newMesh);
             }
 
             // Create the final vertices
