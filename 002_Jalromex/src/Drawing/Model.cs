@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using Jalromex.Maths;
 using Jalromex.Core;
 using Tao.OpenGl;
@@ -128,7 +129,7 @@ namespace Jalromex.Drawing
 						for ( i = 1; i < 4; i++ )
 						{
 							// Missing values would throw on splits[i]; unparsable ones become 0.
-							float.TryParse( splits[i], out vals[i - 1] );
+							float.TryParse( splits[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out vals[i - 1] );
 						}
 
 						// Z is negated to change handedness.
@@ -140,7 +141,7 @@ namespace Jalromex.Drawing
 					{
 						for ( i = 1; i < 4; i++ )
 						{
-							float.TryParse( splits[i], out vals[i - 1] );
+							float.TryParse( splits[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out vals[i - 1] );
 						}
 						normals.Add( new Vector3f( vals[0], vals[1], -vals[2] ) );
 						continue;
@@ -148,9 +149,10 @@ namespace Jalromex.Drawing
 
 					if ( splits[0] == "vt" )
 					{
-						for ( i = 1; i < 4; i++ )
+						// The third value is optional; texture coordinates usually have two.
+						for ( i = 1; i < 4 && i < splits.Length; i++ )
 						{
-							float.TryParse( splits[i], out vals[i - 1] );
+							float.TryParse( splits[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out vals[i - 1] );
 						}
 						textureCoords.Add( new PointF( vals[0], vals[1] ) );
 						continue;
@@ -237,8 +239,9 @@ namespace Jalromex.Drawing
 		{
 			// extract containing folder
 			char[] delims = { '/', '\\' };
-			// Throws if the name has no slash or backslash, because LastIndexOfAny returns -1.
-			string path = file.Substring( 0, file.LastIndexOfAny( delims ) );
+			// A name with no slash or backslash is taken to be in the current folder.
+			int index = file.LastIndexOfAny( delims );
+			string path = index < 0 ? "." : file.Substring( 0, index );
 			path += '/';
 			return path;
 		}
