@@ -31,9 +31,9 @@ namespace Jalromex.Drawing
 
         public void Load(string path, string objfilename)
         {
-            // Keeps everything up to and including the first dot, so "ship.obj" becomes "ship."
-            // and then "ship.mtl". A dot in a folder name would cut the path there.
-            string filename = objfilename.Substring(0, objfilename.IndexOf('.') + 1);
+            // Keeps everything up to and including the last dot, so "ship.obj" becomes "ship."
+            // and then "ship.mtl".
+            string filename = objfilename.Substring(0, objfilename.LastIndexOf('.') + 1);
             filename += "mtl";
 
             string[] file = System.IO.File.ReadAllLines(filename);
@@ -63,7 +63,7 @@ namespace Jalromex.Drawing
 
                 // Texture lines only attach to the most recent "newmtl" entry. If one comes before
                 // any "newmtl", currentEntry is still null.
-                if (fields[0] == "mapKd")
+                if (fields[0] == "map_Kd" || fields[0] == "mapKd")
                 {
                     // The texture path is the model folder, then the shared static modifier, then
                     // the file name as written in the .mtl file.
