@@ -32,7 +32,7 @@ namespace Jalromex.Drawing.Primitives
             // closes; that is why two extra slots are needed.
             mVertices = new Vertex[NumSides + 2];
 
-            for (int i = 1; i < NumSides; ++i)
+            for (int i = 1; i < NumSides + 1; ++i)
             {
                 mVertices[i] = new Vertex(2);
 
@@ -68,7 +68,7 @@ namespace Jalromex.Drawing.Primitives
             mVertices[0].Color = new ColorF(System.Drawing.Color.White);
 
             // Shares the same Vertex object as index 1.
-            mVertices[NumSides - 1] = mVertices[1];
+            mVertices[NumSides + 1] = mVertices[1];
         }
 
         /// <summary>
