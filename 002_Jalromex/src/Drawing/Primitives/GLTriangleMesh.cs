@@ -78,7 +78,11 @@ namespace Jalromex.Drawing.Primitives
         int length = mFaces.Length;
         for (int f = 0; f < length; f++)
         {
-          mFaces[f].GLDraw();
+          Vertex[] verts = mFaces[f].mVertices;
+          for (int e = 0; e < verts.Length; e++)
+          {
+            verts[e].GLDraw();
+          }
         }
       }
       Gl.glEnd();
