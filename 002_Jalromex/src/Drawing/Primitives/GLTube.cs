@@ -105,7 +105,9 @@ namespace Jalromex.Drawing.Primitives
                 axis.Normalize();
 
                 // Find the rotation matrix for the tangent at the bezier point
-                matrix.ConcatRotation(axis, (float)Math.Atan(lastDirection.Z));
+                float cosAngle = previousDirection.X * lastDirection.X + previousDirection.Y * lastDirection.Y + previousDirection.Z * lastDirection.Z;
+                cosAngle = Math.Max(-1.0f, Math.Min(1.0f, cosAngle));
+                matrix.ConcatRotation(axis, (float)Math.Acos(cosAngle));
 
                 for (int j = 0; j < numSlices; j++)
                 {
@@ -142,9 +144,9 @@ namespace Jalromex.Drawing.Primitives
 
             for (int i = 0; i < ClampedStacks; i++)
             {
-                // t = i / numStacks never reaches 1, so the end point and end radius are not
-                // sampled. With 24 stacks the last t is 23/24.
-                float bezierT = ((float)i / ClampedStacks);
+                // t = i / (numStacks - 1) runs from 0 to 1, so the end point and end radius are
+                // sampled. With 24 stacks the last t is 23/23.
+                float bezierT = ((float)i / (ClampedStacks - 1));
                 bezierPositions[i] = Vector3f.BezierLerp(bezierStartPoint, bezierMidPoint, bezierEndPoint, bezierT);
                 bezierRadiuses[i] = Utils.BezierLerp(bezierStartRadius, bezierMidRadius, bezierEndRadius, bezierT);
             }
