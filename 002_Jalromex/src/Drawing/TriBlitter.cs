@@ -411,8 +411,9 @@ namespace Jalromex.Drawing
                     Tao.OpenGl.Gl.glDrawArrays(Tao.OpenGl.Gl.GL_TRIANGLES, 0, mVertexCounter);
 
                     // Client states are disabled after drawing so later immediate-mode calls are
-                    // not affected. The normal array is not disabled here.
+                    // not affected. The normal array is disabled as well.
                     Tao.OpenGl.Gl.glDisableClientState(Tao.OpenGl.Gl.GL_VERTEX_ARRAY);
+                    Tao.OpenGl.Gl.glDisableClientState(Tao.OpenGl.Gl.GL_NORMAL_ARRAY);
                     Tao.OpenGl.Gl.glDisableClientState(Tao.OpenGl.Gl.GL_COLOR_ARRAY);
                     Tao.OpenGl.Gl.glDisableClientState(Tao.OpenGl.Gl.GL_TEXTURE_COORD_ARRAY);
 
@@ -420,7 +421,7 @@ namespace Jalromex.Drawing
                 }
                 else
                 {
-                    // Immediate-mode fallback; normals are never sent on this path.
+                    // Immediate-mode fallback; normals are sent per vertex when UseNormals is set.
                     Tao.OpenGl.Gl.glBegin(Tao.OpenGl.Gl.GL_TRIANGLES);
 
                     if (mGotTexture)
@@ -429,6 +430,7 @@ namespace Jalromex.Drawing
                         {
                             Tao.OpenGl.Gl.glColor4f(mColours[i].r, mColours[i].g, mColours[i].b, mColours[i].a);
                             Tao.OpenGl.Gl.glTexCoord2f(mTexCoords[i].u, mTexCoords[i].v);
+                            if (mUseNormals) Tao.OpenGl.Gl.glNormal3f(mNormals[i].x, mNormals[i].y, mNormals[i].z);
                             Tao.OpenGl.Gl.glVertex3f(mVerts[i].x, mVerts[i].y, mVerts[i].z);
                         }
                     }
@@ -437,6 +439,7 @@ namespace Jalromex.Drawing
                          for (int i = 0; i < mVertexCounter; i++)
                         {
                             Tao.OpenGl.Gl.glColor4f(mColours[i].r, mColours[i].g, mColours[i].b, mColours[i].a);
+                            if (mUseNormals) Tao.OpenGl.Gl.glNormal3f(mNormals[i].x, mNormals[i].y, mNormals[i].z);
                             Tao.OpenGl.Gl.glVertex3f(mVerts[i].x, mVerts[i].y, mVerts[i].z);
                         }
                     }
