@@ -33,8 +33,8 @@ namespace Jalromex.Editors
 
         public override void Undo()
         {
-            // Undo puts back the duplicate itself, so later Redo calls resize that same instance.
-            Level.Grid.SetLayer(mLayerIndex, mCopyOfOldLayer);
+            // Undo puts back a fresh duplicate, so later Redo calls never resize the stored copy.
+            Level.Grid.SetLayer(mLayerIndex, mCopyOfOldLayer.Duplicate());
         }
 
         public override void Redo()
