@@ -51,11 +51,15 @@ namespace Jalromex.Entities
         {
             Dynamic D1, D2;
 
+            for (int k = 0; k < mObjects.Count; k++)
+            {
+                mObjects[k].Intersecting = false; // so DynamicDynamicCollision can "set" again.
+            }
+
             // do potentially expensive collision detection
             for (int i = 0; i < mObjects.Count-1; i++)
             {
                 D1 = mObjects[i];
-                D1.Intersecting = false; // so DynamicDynamicCollision can "set" again.
 
                 if (D1.Active == false)
                 {
