@@ -81,7 +81,7 @@ namespace Jalromex.Input
 
         public void Update()
         {
-            mPadPrev = mPad;
+            mPadPrev = (mPad != null) ? mPad : new GamePad();
             mPad = XInput.GetPadState(PlayerIndex);
         }
 
