@@ -350,11 +350,14 @@ namespace Jalromex.Maths
         public static Quaternion CreateFromYawPitchRoll(Vector3f up, float yaw,
             Vector3f right, float pitch, Vector3f forward, float roll)
         {
-            Quaternion qx = new Quaternion(up.X, up.Y, up.Z, yaw);
+            float sy = (float)System.Math.Sin(yaw * 0.5f);
+            Quaternion qx = new Quaternion(up.X * sy, up.Y * sy, up.Z * sy, (float)System.Math.Cos(yaw * 0.5f));
             qx.Normalize();
-            Quaternion qy = new Quaternion(right.X, right.Y, right.Z, pitch);
+            float sp = (float)System.Math.Sin(pitch * 0.5f);
+            Quaternion qy = new Quaternion(right.X * sp, right.Y * sp, right.Z * sp, (float)System.Math.Cos(pitch * 0.5f));
             qy.Normalize();
-            Quaternion qz = new Quaternion(forward.X, forward.Y, forward.Z, roll);
+            float sr = (float)System.Math.Sin(roll * 0.5f);
+            Quaternion qz = new Quaternion(forward.X * sr, forward.Y * sr, forward.Z * sr, (float)System.Math.Cos(roll * 0.5f));
             qz.Normalize();
 
             // build Quaternion from the 3 rotations:
