@@ -240,8 +240,8 @@ namespace Jalromex.Maths
             float dot_ab_ap = AP.DotProduct(AB);
 
             // lengthAB is the squared length, so t is the centre's projection as a fraction of the
-            // segment. The segment needs distinct ends for this division.
-            float t = dot_ab_ap / lengthAB;
+            // segment. A segment whose ends coincide is taken as its start point.
+            float t = lengthAB > 0.0f ? dot_ab_ap / lengthAB : 0.0f;
 
             //If the circle centre projects outside the line segment
             if (t < 0) t = 0;
@@ -284,7 +284,7 @@ namespace Jalromex.Maths
 
             // If projection > line vector magnitude squared, then the closest point on the line is the end point
             float lineMagnitudeSquared = lineVector.DotProduct(lineVector);
-            if (lineMagnitudeSquared < projection)
+            if (lineMagnitudeSquared <= projection)
             {
                 pointVector = point - End;
                 return pointVector.Length;
