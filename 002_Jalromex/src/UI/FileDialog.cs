@@ -304,7 +304,11 @@ namespace Jalromex.UI
         {
             get
             {
-                // The path always gets a '/' even when BasePath is empty, which gives "/name".
+                // An empty BasePath gives the bare name, relative to the current directory.
+                if (this.BasePath.Length == 0)
+                {
+                    return this.mTextEntryWidget.Text;
+                }
                 return this.BasePath + '/' + this.mTextEntryWidget.Text;
             }
         }
