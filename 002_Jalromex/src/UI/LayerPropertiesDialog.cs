@@ -24,13 +24,13 @@ namespace Jalromex.UI
             // prevent resizing
             this.Resizeable = false;
             // The title is built from LayerIndex while the constructor runs, before any caller can
-            // set it, so it always shows -1 unless the base constructor sets it.
+            // set it, so it shows -1 until the LayerIndex setter builds it again.
             this.Title = string.Format("Properties of layer {0}", LayerIndex);
             this.mTitleBarHeight = ui.Font.LineHeight + 4;
             this.mTextBarHeight = ui.Font.LineHeight + (ui.BaseButtonPressedImage.Border * 2);
 
             // CurrentWidth and CurrentHeight are read here, inside the constructor, so both rows
-            // start at -1 whatever is assigned afterwards.
+            // start at -1; their setters refresh the rows once the real values are assigned.
             this.CreatePropertyInput(ui, ref this.mWidthNameWidget, ref this.mWidthEntryWidget,
                 10, rect.Size.Width - 70, 30, "Width", CurrentWidth.ToString());
             this.CreatePropertyInput(ui, ref this.mHeightNameWidget, ref this.mHeightEntryWidget,
@@ -55,19 +55,37 @@ namespace Jalromex.UI
         public int LayerIndex
         {
             get { return this.mLayerIndex; }
-            set { this.mLayerIndex = value; }
+            set
+            {
+                this.mLayerIndex = value;
+                this.Title = string.Format("Properties of layer {0}", LayerIndex);
+            }
         }
 
         public int CurrentWidth
         {
             get { return this.mCurrentWidth; }
-            set { this.mCurrentWidth = value; }
+            set
+            {
+                this.mCurrentWidth = value;
+                this.mWidthEntryWidget.Text = value.ToString();
+                this.mWidthNameWidget.Tooltip = string.Format("{0} (was {1})", "Width", value);
+                this.mWidthNameWidget.Clear();
+                this.mWidthNameWidget.AddString(this.mWidthNameWidget.Tooltip);
+            }
         }
 
         public int CurrentHeight
         {
             get { return this.mCurrentHeight; }
-            set { this.mCurrentHeight = value; }
+            set
+            {
+                this.mCurrentHeight = value;
+                this.mHeightEntryWidget.Text = value.ToString();
+                this.mHeightNameWidget.Tooltip = string.Format("{0} (was {1})", "Height", value);
+                this.mHeightNameWidget.Clear();
+                this.mHeightNameWidget.AddString(this.mHeightNameWidget.Tooltip);
+            }
         }
 
         /// <summary>
