@@ -68,7 +68,9 @@ namespace Jalromex.UI
             {
                 // Maps thumb offset over its travel range onto 0..DataWidth. Example: mXPos 75,
                 // track 200, thumb 50 gives DataWidth / 2.
-                float percent = (float)mXPos / (float)(ScrollBarRegionWidth - mScrollButtonSize);
+                int range = ScrollBarRegionWidth - mScrollButtonSize;
+                if (range == 0) return 0;
+                float percent = (float)mXPos / (float)range;
                 float total = (float)DataWidth;
                 return (int)(total * percent);
             }
