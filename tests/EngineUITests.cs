@@ -191,6 +191,13 @@ namespace Tests
             Frame(ui, at.X + 8, at.Y + 200, true);
             Frame(ui, at.X + 8, at.Y + 200, false);
             Assert.Equal((48 - 16) * 250 / 48, bar.StartY);
+
+            // Far taller data gets the 6 pixel scroller; dragged to the bottom it shows the end.
+            bar.DataHeight = 10000;
+            Frame(ui, at.X + 8, at.Y + 16 + 32 + 3, true);
+            Frame(ui, at.X + 8, at.Y + 200, true);
+            Frame(ui, at.X + 8, at.Y + 200, false);
+            Assert.Equal(10000 + 10 - 80, bar.StartY);
         }
 
         [Fact]

@@ -62,9 +62,16 @@ namespace Jalromex.UI
             {
                 // Maps scroller position to content offset. Example: track 200, mYPos 50,
                 // DataHeight 390 gives 0.25 * 400 = 100. The extra 10 adds headroom past
-                // DataHeight.
+                // DataHeight. A scroller enlarged to its minimum size maps its free travel onto
+                // the content above the last VisibleHeight, so at the bottom it reaches the end.
                 float fBarPercent = (float)mYPos/ScrollBarRegionHeight;
                 float fDataHeight = DataHeight + 10;
+                if (DataHeight > VisibleHeight && ScrollBarRegionHeight > mScrollButtonSize
+                    && mScrollButtonSize > (float)VisibleHeight / DataHeight * ScrollBarRegionHeight)
+                {
+                    fBarPercent = (float)mYPos/(ScrollBarRegionHeight - mScrollButtonSize);
+                    fDataHeight -= VisibleHeight;
+                }
                 return (int)(fDataHeight * fBarPercent);
             }
         }
