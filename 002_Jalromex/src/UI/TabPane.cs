@@ -70,7 +70,7 @@ namespace Jalromex.UI
 			get
 			{
 				// Built from LocalRect, so it is in world coordinates only when the parent is at
-				// the origin. DrawTab then adds a further location offset.
+				// the origin. DrawTab instead adds a location offset to TabRectLocal.
 				Rectangle rect = new Rectangle(LocalRect.X + mTabX, LocalRect.Y - Manager.Font.LineHeight, TabWidth, Manager.Font.LineHeight + Manager.BaseWindowImage.Border * 2);
 				return rect;
 			}
@@ -87,7 +87,7 @@ namespace Jalromex.UI
 			Rectangle rect;
 			if (Manager.BaseWindowImage != null)
 			{
-				rect = TabRectWorld;
+				rect = TabRectLocal;
 				rect.X += location.X;
 				rect.Y += location.Y;
 				// An unselected tab is a border shorter, so it does not cover the pane's top edge.
@@ -100,7 +100,7 @@ namespace Jalromex.UI
 
             String title = Title;
             title = Manager.ShrinkTitle(title, TabWidth);
-			Manager.Font.PrintString(title, LocalPosition.X + mTabX + location.X + Manager.BaseWindowImage.Border, LocalPosition.Y + location.Y - Manager.Font.LineHeight, Color.White, true); //draw text
+			Manager.Font.PrintString(title, mTabX + location.X + Manager.BaseWindowImage.Border, location.Y - Manager.Font.LineHeight, Color.White, true); //draw text
         }
 
 		public override void Draw()
