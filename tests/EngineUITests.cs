@@ -216,6 +216,15 @@ namespace Tests
             // The tabs sit in a row above the panes, 64 wide and overlapping by one.
             Click(ui, second.WorldPosition.X + second.TabX + 10, second.WorldPosition.Y - 5);
             Assert.Same(second, window.CurrentTab);
+
+            // The tab left after the selected one is removed is current, and so is a tab added to
+            // an emptied window.
+            window.RemoveTab(second);
+            Assert.Same(first, window.CurrentTab);
+            window.Clear();
+            Frame(ui, 0, 0, false);
+            window.AddTab(second);
+            Assert.Same(second, window.CurrentTab);
         }
 
         [Fact]

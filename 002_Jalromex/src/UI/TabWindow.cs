@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Jalromex.Input;
@@ -46,7 +47,9 @@ namespace Jalromex.UI
 		{ 
 			get 
 			{ 
-				return mTabPanes[mSelectedTab];
+				if(mTabPanes.Count == 0)
+					return null;
+				return mTabPanes[Math.Min(Math.Max(mSelectedTab, 0), mTabPanes.Count - 1)];
 			} 
 		}
 
@@ -108,8 +111,12 @@ namespace Jalromex.UI
 			//check selected is within range
 			if(mSelectedTab >= mTabPanes.Count)
 			{
-				// Keeps the index valid after tabs are removed; with no tabs it becomes -1.
+				// Keeps the index valid after tabs are removed; with no tabs it becomes 0.
 				mSelectedTab = mTabPanes.Count - 1;
+			}
+			if(mSelectedTab < 0)
+			{
+				mSelectedTab = 0;
 			}
 		}
 
