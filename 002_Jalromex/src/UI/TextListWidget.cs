@@ -31,7 +31,7 @@ namespace Jalromex.UI
         {
             get
             {
-                if (mSelected == -1)
+                if (mSelected == -1 || mSelected >= mText.Count)
                     return null;
                 else
                     return mText[mSelected];
