@@ -29,6 +29,7 @@ namespace Jalromex.UI
             set
             {
                 mLayerIndex = value;
+                Title = string.Format("Size of tiles in tileset of layer {0}", mLayerIndex);
             }
         }
 
@@ -41,6 +42,10 @@ namespace Jalromex.UI
             set
             {
                 mCurrentWidth = value;
+                mWidthNameWidget.Tooltip = string.Format("{0} (was {1})", "Width", mCurrentWidth);
+                mWidthNameWidget.Clear();
+                mWidthNameWidget.AddString(mWidthNameWidget.Tooltip);
+                mWidthEntryWidget.Text = mCurrentWidth.ToString();
             }
         }
 
@@ -53,6 +58,10 @@ namespace Jalromex.UI
             set
             {
                 mCurrentHeight = value;
+                mHeightNameWidget.Tooltip = string.Format("{0} (was {1})", "Height", mCurrentHeight);
+                mHeightNameWidget.Clear();
+                mHeightNameWidget.AddString(mHeightNameWidget.Tooltip);
+                mHeightEntryWidget.Text = mCurrentHeight.ToString();
             }
         }
 
@@ -61,7 +70,7 @@ namespace Jalromex.UI
         {
             Resizeable = false;
             // These properties are read inside the constructor, before any caller can set them.
-            // The title and both fields therefore show the initial -1 values.
+            // Setting them later updates the title, labels, tooltips and entry fields.
             Title = string.Format("Size of tiles in tileset of layer {0}", this.LayerIndex);
 
             mTitleBarHeight = ui.Font.LineHeight + 4;
