@@ -501,7 +501,7 @@ namespace Jalromex.UI
 				Gl.glEnable(Gl.GL_STENCIL_TEST);				// enable the stencil buffer
 				// Redrawing the rect with bitMask clears this level's bit inside it, restoring the
 				// outer mask before the level counter drops.
-				Gl.glStencilFunc(Gl.GL_ALWAYS, bitMask, curLevel);		// specify the stencil test function
+				Gl.glStencilFunc(Gl.GL_EQUAL, bitMask, bitMask);		// specify the stencil test function
 				Gl.glStencilOp(Gl.GL_KEEP, Gl.GL_KEEP, Gl.GL_REPLACE);	// make the level exclusive on the current whole level
 
 				Gl.glBindTexture(Gl.GL_TEXTURE_2D, 0);
@@ -513,7 +513,7 @@ namespace Jalromex.UI
 				Gl.glEnd();
 
 				mMaskLevel--;
-				Gl.glStencilFunc(Gl.GL_EQUAL, bitMask, mMaskLevel);		// specify the stencil test function
+				Gl.glStencilFunc(Gl.GL_EQUAL, bitMask, bitMask);		// specify the stencil test function
 				Gl.glStencilOp(Gl.GL_KEEP, Gl.GL_KEEP, Gl.GL_KEEP);	// keep the stencil buffer unchanged while drawing
 
 				Gl.glColorMask(1, 1, 1, 1);
