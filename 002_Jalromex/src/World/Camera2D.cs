@@ -113,10 +113,10 @@ namespace Jalromex.World
             // Scale the step by the number of 60fps frames this interval represents
             float desiredFramesPerSecond = 60.0f;
             float timeMultiplier = desiredFramesPerSecond * TimeInterval;
-            // Keeps 0.8 of the gap, which moves the camera to within 20% of the target per 1/60 s
-            // frame. At 30 fps the multiplier is 2, so 0.8^2 = 0.64 is kept. A zero interval keeps
-            // the whole gap, so the camera jumps straight to the target.
-            mVecTo *= (float)Math.Pow(0.8f, timeMultiplier);
+            // Leaves 0.2 of the gap, which moves the camera to within 20% of the target per 1/60 s
+            // frame. At 30 fps the multiplier is 2, so 0.2^2 = 0.04 is left. A zero interval leaves
+            // the whole gap, so the camera does not move.
+            mVecTo *= 1.0f - (float)Math.Pow(0.2f, timeMultiplier);
             
             // perform move 
             mPosition = mPosition + mVecTo;
