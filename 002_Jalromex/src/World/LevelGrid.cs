@@ -142,9 +142,10 @@ namespace Jalromex.World
         public bool IsSolidWorld(int pixX, int pixY, int layer) { int gridX = pixX / Layer(layer).TileSet.TileWidth; int gridY = pixY / Layer(layer).TileSet.TileHeight; return IsSolidTile(gridX, gridY, layer); }	// Returns true when the indicated grid is solid: no test for whether they exist
         public bool IsSolidWorld(Rectangle collisionRect, int layer)							// Returns true when the grids under this area are solid -- AS RECTANGLES in WORLD COORDINATES!
         {
-            Rectangle gridRect = WorldToTile(collisionRect, layer);
-            // Right and Bottom are X+Width and Y+Height, so the inclusive <= reaches the tile
-            // under the rectangle's right and bottom edges.
+            Rectangle lastPixelRect = new Rectangle(collisionRect.X, collisionRect.Y, Math.Max(collisionRect.Width - 1, 0), Math.Max(collisionRect.Height - 1, 0));
+            Rectangle gridRect = WorldToTile(lastPixelRect, layer);
+            // The rectangle is shrunk by one pixel so Right and Bottom name its last covered pixel,
+            // and the inclusive <= reaches the tile under that pixel.
             for (int iY = gridRect.Top; iY <= gridRect.Bottom; ++iY)
             {
                 for (int iX = gridRect.Left; iX <= gridRect.Right; ++iX)
