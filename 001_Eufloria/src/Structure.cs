@@ -1,624 +1,787 @@
 using System;
-using System.Drawing;
+using System.Collections.Generic;
+using System.Linq;
+using Jalromex;
 using Jalromex.Core;
-using SdlDotNet.Input;
 using Jalromex.Maths;
-
 
 namespace Eufloria
 {
     /// <summary>
-    /// Growing branch of a tree; each time it finishes growing it spawns up to two children and
-    /// passes its leaf to the end.
+    /// Base for anything that grows on an asteroid. A structure first grows its root across the
+    /// surface, and only after the root finishes does it age, level up to MaxLevel and animate its
+    /// tree. Subclasses supply the tree itself through CreateGrowth and DestroyGrowth.
     /// </summary>
-    class TreeBranch : TreeElement
+    abstract class Structure : GameEntity
     {
-        private TreeLeaf mLeaf;                         //!< Leaf on the branch. 
+        #region Fields
 
-        //! Set Leaf.
-        /*! \sa Leaf */
-        public TreeLeaf Leaf
+        /// <summary>
+        /// Levels run from 0 up to this value, and LevelUp never raises mLevel past it.
+        /// </summary>
+        public const int MaxLevel = 4;
+
+        private Asteroid mParentAsteroid;
+        private TreeElement mBaseStalk;
+        protected float mAngle;
+        private float mBeaconAlpha;
+        /// <summary>
+        /// X holds the angle relative to the asteroid's rotation and Y holds the asteroid's radius.
+        /// The world position is rebuilt from these on the first frame.
+        /// </summary>
+        protected Vector3f mPolarCoords;
+        protected int mLevel;
+        private bool mFinishedLevellingUp;
+        /// <summary>
+        /// mAge is the time spent in the current level and resets to 0 on each level-up. mAgeSum
+        /// collects the lengths of the levels already completed.
+        /// </summary>
+        protected float mAge;
+        protected float mAgeSum;
+        protected float mNextLevelAge;
+        protected RootNode mSurfaceNode;
+        protected int mSeed;
+
+        private Flower mEnhancingFlower;
+        protected bool mEnhanced;
+        private float mEnhancementAlpha;
+               
+
+        protected Jalromex.Core.DeferredList<SuperSeedling> mSuperSeedlings = new Jalromex.Core.DeferredList<SuperSeedling>();
+
+        protected System.Random r = Game.GameRandom;
+
+        private bool mBaseWasOnScreen = true;
+        private bool mRootGrowing = true;
+        private bool mFirstFrame = true;
+
+        private float mHeartbeatTimer;
+        private float mHeartbeatCounter;
+        private float mHeartbeatTime = 3.0f;
+
+        private int mBoundingBoxCalculationTimer;
+
+        #endregion
+
+        #region Construction
+
+        public Structure(Vector3f position, float angle, Asteroid parent, int owner, RootNode SurfaceNode)
         {
-            get { return mLeaf; }
-            set { mLeaf = value; }
+            // Each tree gets a heartbeat period between 3 and 4 seconds and starts at a random
+            // point in it, so trees on the same asteroid do not pulse together.
+            mHeartbeatTime = 3.0f + (float)Game.GameRandom.NextDouble() * 1.0f;
+            mHeartbeatTimer = (float)(mHeartbeatTime * Game.GameRandom.NextDouble());
+            Position = position;
+            mOwner = owner;
+            mSeed = Game.LevelRandom.Next();
+            Activate(parent.Attribs);
+            mType = GameEntity.EntityType.Structure;
+            mSelectable = true;
+            mMinSelectableZoom = 0.1f;
+            mMaxSelectableZoom = 7.0f;
+            mParentAsteroid = parent;
+            // The angle passed in is relative to the asteroid, while mAngle is absolute. This
+            // means adding the asteroid's current rotation.
+            mAngle = angle + mParentAsteroid.Rotation;
+            mPolarCoords = new Vector3f(angle, mParentAsteroid.Radius, 0.0f);
+            CreateGrowth();
+            mSurfaceNode = SurfaceNode;
+            mRadius = 50.0f;
         }
 
-        public bool MakeLeaves = true;                   //!< True if the branch should have leaves. 
+        #endregion
 
-        public TreeBranch(Structure tree, Random r, float angleOffset, float targetLength, float targetThickness, float growthTime, Vector3f position, bool makeLeaves)
-            : base(tree, r, angleOffset, targetLength, targetThickness, growthTime, position)
+        #region Properties
+
+        public float Angle
         {
-            MakeLeaves = makeLeaves;
-            SetHinge(0.75f + (float)mRandom.NextDouble() * 0.1f, 0.5f, 4);
+            get { return mAngle; }
+            set { mAngle = value; }
         }
 
-        //! Action to be performed when a tree branch is finished growing (i.e. each branch end point receives new children).
-        /*! \param duration The time duration until the number of branches is increased again. */
-        public override void OnFinishedGrowing(float duration)
+        public TreeElement Base
         {
-            // Age counts growth rounds; at MaxAge the branch stops growing and spawns nothing
-            // more.
-            if (Age >= MaxAge)
+            get { return mBaseStalk; }
+            set { mBaseStalk = value; }
+        }
+
+        public float BeaconAlpha
+        {
+            get { return mBeaconAlpha; }
+            set { mBeaconAlpha = value; }
+        }
+
+        /// <summary>
+        /// For example, if levels 1 and 2 took 10 each and the tree is 4 into level 3, TotalAge is
+        /// 4 + 20 = 24.
+        /// </summary>
+        public float TotalAge { get { return mAge + mAgeSum; } }
+        protected virtual float MaxTotalAge 
+        {
+            get { return Globals.Structures.LevelTime1 + Globals.Structures.LevelTime2 + Globals.Structures.LevelTime3 + Globals.Structures.LevelTime4; }
+        }
+        /// <summary>
+        /// This can exceed 1, because TotalAge is not clamped here. GetDamageMultiplier clamps it
+        /// before use.
+        /// </summary>
+        public float AgeProportion { get { return TotalAge / MaxTotalAge; } }
+
+        protected static TreeWalkerBoundingBoxFinder mBoundingBoxFinder = new TreeWalkerBoundingBoxFinder(null);
+
+
+        public RootNode SurfaceNode { get { return mSurfaceNode; } }
+
+        ColorF[] mLeafColours = new ColorF[] { new ColorF(0, 0, 0, 0), new ColorF(0, 0, 0, 0), new ColorF(0, 0, 0, 0), new ColorF(0, 0, 0, 0), new ColorF(0, 0, 0, 0) };
+
+        internal Flower EnhancingFlower
+        {
+            get { return mEnhancingFlower; }
+            set { mEnhancingFlower = value; }
+        }
+        public bool Enhanced
+        {
+            get { return mEnhanced; }
+            set { mEnhanced = value; }
+        }
+        public float EnhancementAlpha
+        {
+            get { return mEnhancementAlpha; }
+            set { mEnhancementAlpha = value; }
+        }
+
+
+        #endregion
+
+        #region Structure Operations
+
+        protected abstract void CreateGrowth();
+        protected abstract void DestroyGrowth();
+        public virtual void SetFlowerProbability(float probability)
+        {
+            // null op
+        }
+
+        public virtual SuperSeedling AddFlower()
+        {
+            return null;
+        }
+
+        public SuperSeedling GetSuperSeedling()
+        {
+            // Only the first super seedling is handed out, and null is returned when there are
+            // none.
+            if(mSuperSeedlings.Count > 0)
             {
+                return mSuperSeedlings[0];
+            }
+            return null;
+        }
+        #endregion
+        #region GameEntity Functions
+        public bool IsRootStillGrowing { get { return mRootGrowing; } }
+
+        public ColorF GetLeafColour(int index)
+        {
+            // The index must be between 0 and 4, which matches the five faction colour shades.
+            return mLeafColours[index];
+        }
+
+        protected override void SetEnergy()
+        {
+            // Energy is scaled from MinHealth up to MaxHealth by Energy raised to HealthPower. An
+            // Energy of 0 gives MinHealth, and an Energy of 1 gives MaxHealth.
+            mMaxEnergy = mCurrentEnergy = Globals.Structures.MinHealth + (float)Math.Pow(mAttributes.Energy, Globals.Structures.HealthPower) * (Globals.Structures.MaxHealth - Globals.Structures.MinHealth);
+        }
+
+        protected override void CalculateBoundingBox()
+        {
+            // Until the first frame has cleared the constructor's box, the base class supplies
+            // one. After that the tree walk is used.
+            if (mBoundingBox == null)
+            {
+                base.CalculateBoundingBox();
                 return;
             }
-
-            // After the first round, snap current values to their targets before raising the
-            // targets again.
-            if (Age != 0)
+            // The tree walk is costly, so it runs only once every 100 to 199 calls. The random
+            // interval spreads the recalculations of different trees across frames.
+            if (mBoundingBoxCalculationTimer == 0)
             {
-                mAngleOffset = mAngleOffsetTarget;
-                mCurrentLength = mTargetLength;
-                mCurrentThickness = mTargetThickness;
+                ResizeToTreeBoundingBox();
+                mBoundingBoxCalculationTimer = Game.GameRandom.Next(100, 200);
             }
-
-            Age++;
-
-            // fan 0.4 and min 0.2 give each child an angle of 0.2 to 0.6 away from the parent, one
-            // to each side, with the side order random.
-            if (Children.Count < 2)
-            {
-                float fan = 0.4f;
-                float min = fan / 2;
-                float other = 0.4f - min;
-
-                int dir = (mRandom.Next() % 2) == 0 ? -1 : 1;
-                AddBranch(-(other + (float)mRandom.NextDouble() * fan) * dir, duration);
-                AddBranch((other + (float)mRandom.NextDouble() * fan) * dir, duration);
-            }
-
-            // Target length grows by 30% each round, e.g. 20 becomes 26.
-            mTargetLength += mTargetLength * 0.3f;
-
-            mHinge.Stiffness += 2;
-            
-            // Friction drops by 0.05 to 0.12 each round and is clamped at 0.001 so it stays
-            // positive.
-            float jointFriction = mHinge.JointFriction - (0.05f + (float)mRandom.NextDouble() * 0.07f);
-
-            if (jointFriction < 0.001f)
-                jointFriction = 0.001f;
-            mHinge.JointFriction = jointFriction;
-
-            mTargetThickness += Globals.Structures.OnGrowthThickness;
-
-            SetGrowthTime(duration);
+            --mBoundingBoxCalculationTimer;
         }
-        
-        
-        //! Method to add a branch.
-        /*! The method appends a single branch onto the end of a tree branch.
-         *  \param branchAngle The angle offset / curvature of the branch.
-         *  \param growthTime Time until the branch is grown.
-         */
-        protected void AddBranch(float branchAngle, float growthTime)
-        {
-            // Child length is a whole number from 15 to 39, as the upper bound of Next is
-            // exclusive.
-            float length = mRandom.Next(15, 40);
-            TreeBranch branch = new TreeBranch(mTree, mRandom, branchAngle, length, mCurrentThickness, growthTime, End, MakeLeaves);
-            AddChild(branch);
-            // Children get one less round of growth than their parent, never below zero, so depth
-            // is limited by the root's MaxAge.
-            int maxAge = MaxAge - 1;
-            if (maxAge < 0)
-            {
-                maxAge = 0;
-            }
-            branch.MaxAge = maxAge;
 
-            if (MakeLeaves)
+        /// <summary>
+        /// Called every frame-the fun things
+        /// </summary>
+        /// <param name="time"></param>
+        public override void Update(float time)
+        {
+            if (mFirstFrame)
             {
-                // An existing leaf moves to the first new child and the second child gets a new
-                // leaf, so leaves always sit at branch tips.
-                if (Leaf != null)
+                mFirstFrame = false;
+                mBoundingBox = null;    // don't use the thing created in the constructor - it's wrong because the tree isn't created yet!
+                // The spatial partition has to be refreshed here because the bounding box was just
+                // reset.
+                UpdateSpatialPartition();
+                Vector3f v = mParentAsteroid.Position;
+                // The asteroid may have rotated since construction, so the position is recomputed
+                // from the polar coordinates against its current rotation.
+                float mTheta = mParentAsteroid.Rotation + mPolarCoords.X;
+                v.X += (float)(Math.Cos(mTheta) * mPolarCoords.Y);
+                v.Y += (float)(Math.Sin(mTheta) * mPolarCoords.Y);
+                Position = v;
+                mAngle = mTheta;
+            }
+            if (mBeaconAlpha < 0.5f)
+            {
+                mBeaconAlpha += time * 0.1f;
+                if (mBeaconAlpha > 0.5f)
+                    mBeaconAlpha = 0.5f;
+            }
+
+            #region Enhanced
+            if (mEnhancingFlower != null)
+            {
+                // Each frame the alpha moves 1% of the remaining distance toward 1 while a flower
+                // enhances the tree, or toward 0 when none does.
+                mEnhancementAlpha += (1.0f - mEnhancementAlpha) * 0.01f;
+            }
+            else
+            {
+                mEnhancementAlpha += (0.0f - mEnhancementAlpha) * 0.01f;
+            }
+            #endregion
+
+            // rationalise super seedling set
+            foreach(SuperSeedling s in mSuperSeedlings)
+            {
+                // Super seedlings that have left the tree are dropped. Removal is deferred because
+                // the list is being iterated at this point.
+                if (!s.IsOnTree())
+                    mSuperSeedlings.RemoveDeferred(s);
+            }
+            mSuperSeedlings.ProcessDeferred();
+
+            // A flower that is no longer active clears the enhancement.
+            if (mEnhancingFlower == null || !mEnhancingFlower.Active)
+            {
+                mEnhancingFlower = null;
+                mEnhanced = false;
+            }
+
+            
+
+            ResetVisibility();
+            AddVisibilityMask(mParentAsteroid.VisibilityMask);
+            if(mSurfaceNode != null)
+                mSurfaceNode.Owner = Owner;
+
+
+            // No aging, healing display or tree animation happens until the root has finished
+            // growing. When there is no surface node, the root counts as finished at once.
+            if (mRootGrowing)
+            {
+                bool bIsBarren = mParentAsteroid.IsBarren();
+                mRootGrowing = false;
+                if (mSurfaceNode != null)
                 {
-                    branch.Leaf = Leaf;
-                    Leaf = null;
-                    branch.GradualBend = true;
+                    mRootGrowing = mSurfaceNode.Update(time, mParentAsteroid.Position);
+                }
+                if (!mRootGrowing)
+                {
+                    // When the root finishes on a barren asteroid owned by someone else, that
+                    // asteroid is captured. The previous owner is saved first so the fanfare can
+                    // name them.
+                    if (bIsBarren && mParentAsteroid.Owner != mOwner)
+                    {
+                        int mPrevOwner = mParentAsteroid.Owner;
+                        mParentAsteroid.ChangeOwner(mOwner);
+                        mParentAsteroid.PerformCaptureFanfare(mPrevOwner);
+                    }
+                }
+            }
+            else
+            {
+                // Aging stops once mAge passes mNextLevelAge. It only resumes when LevelUp resets
+                // mAge, which does not happen after the final level.
+                if (mAge <= mNextLevelAge)
+                {
+                    mAge += time;
+                    if (mAge > mNextLevelAge)
+                        LevelUp();
+                }
+
+                // The proportion runs from 0 at full energy to 1 at no energy.
+                Base.HealthProportion = 1.0f - mCurrentEnergy / mMaxEnergy;
+
+                // heartbeat
+                if (OnScreen)
+                {
+                    mHeartbeatTimer += time;
+                    if (mHeartbeatTimer > mHeartbeatTime)
+                    {
+                        // The counter sweeps from 0 to PI at 10 units per second, taking about
+                        // 0.31 seconds. Sin of the counter gives one pulse toward the faction
+                        // colour for each period.
+                        mHeartbeatTimer -= mHeartbeatTime;
+                        mHeartbeatCounter = 0.0f;
+                    }
+                    if (mHeartbeatCounter < Utils.PI)
+                    {
+                        mHeartbeatCounter += time * 10;
+                        if (mHeartbeatCounter > Utils.PI)
+                            mHeartbeatCounter = Utils.PI;
+                    }
+                    // Without a surface node, the structure's own owner gives the colour.
+                    Base.RealColour += (ColonyGame.GetFactionColour(mSurfaceNode != null ? mSurfaceNode.Owner : Owner) - Base.RealColour) * (float)Math.Sin(mHeartbeatCounter) * 0.1f;
+                }
+
+
+                bool OnThisScreen = true;
+                if (GameEntity.mGame != null)
+                {
+                    // Trees are animated only when the camera is zoomed in beyond 0.1. Further
+                    // out, a tree counts as off screen even when it is visible.
+                    OnThisScreen = GameEntity.mGame.Camera.Scale > 0.1f && OnScreen;
+                }
+                if (OnThisScreen)
+                {
+                    if (!mBaseWasOnScreen)
+                    {
+                        OnEnteredScreen();
+                    }
+                    mBaseWasOnScreen = true;
+
+                    // generate tree...
+                    Base.Update(time, mAngle, Position);
+
+                    for (int i = 0; i < 5; ++i)
+                    {
+                        // Leaf colours ease 1% per frame toward the current owner's shades, so a
+                        // change of owner fades in gradually.
+                        mLeafColours[i] += (ColonyGame.GetFactionColour(Owner, i) - mLeafColours[i]) * 0.01f;
+                    }
                 }
                 else
                 {
-                    branch.AddLeaf(0.0f, growthTime / 2);       // Put in a leaf node after this branch node
-                    branch.GradualBend = false;
+                    if (mBaseWasOnScreen)
+                    {
+                        mBaseWasOnScreen = false;
+                        // The tree snaps to rest once, when it leaves view, so that it does not
+                        // freeze in a mid-sway pose.
+                        Base.SnapToRest();
+                    }
+                    // When zoomed far out but still on screen, only the macro-level flower update
+                    // runs. This line assumes mGame is not null.
+                    if (GameEntity.mGame.Camera.Scale < 0.1f && OnScreen)
+                    {
+                        UpdateFlowerMacro();
+                    }
                 }
             }
+
+            base.Update(time);
+        }
+        #endregion
+        #region Virtuals
+        /// <summary>
+        ///  virtual function to update the flower tree
+        /// </summary>
+        protected virtual void UpdateFlowerMacro()
+        {
+            // nothing doing at structure level!
         }
 
-
-
-        //! Method to add a leaf to the current tree branch end point.
-        /*! 
-         *  \param angle The angle curvature of the leaf.
-         *  \param growthTime The time until the leaf is grown.
-         */
-        public void AddLeaf(float angle, float growthTime)
+        /// <summary>
+        /// When a tree comes back into view it skips the easing. It snaps to rest and takes the
+        /// owner's colours immediately.
+        /// </summary>
+        protected virtual void OnEnteredScreen()
         {
-            if (MakeLeaves)
+            Base.SnapToRest();
+            for (int i = 0; i < 5; ++i)
             {
-                TreeLeaf leaf = new TreeLeaf(mTree, mRandom, angle, 20.0f, 20.0f, growthTime, End);
-                leaf.Parent = this;
-                Leaf = leaf;
+                mLeafColours[i] = ColonyGame.GetFactionColour(Owner, i);
             }
         }
-        
-        //! Method to update the (angle) position of the branch and its associated leaf.
-        /*!
-         *  \param time The time interval to change the position.
-         *  \param baseAngle The base angle from which the branch is resting upon.
-         *  \param basePosition The base position from which the branch is resting upon.
-         */
-        protected override void UpdateChildren(float time, float baseAngle, Vector3f basePosition)
+        #endregion
+
+        #region Properties
+        public bool CountsInEmpire { get { return IsVisible(Owner); } }
+        #endregion
+        #region Helpers
+
+        void AutoGrowRoot()
         {
-            if (Leaf != null)
+            // This forces the root to finish right away, so a tree that levels up while its root
+            // is still growing does not keep growing it.
+            if (mRootGrowing)
             {
-                Leaf.Update(time, baseAngle, basePosition);
+                this.mRootGrowing = false;
+                mSurfaceNode.AutoGrow(mParentAsteroid.Position);
             }
-            base.UpdateChildren(time, baseAngle, basePosition);
         }
 
-        //! Renders the branches of the tree and the attached leaves
-        /*!
-         *  \param scale The scale of the tree.
-         */
+        void ResizeToTreeBoundingBox()
+        {
+            if (mBoundingBoxFinder != null && Base != null)
+            {
+                mBoundingBoxFinder.BaseElement = this.Base;
+                mBoundingBoxFinder.Walk();
+                mBoundingBox = new BoundingBox2D(mBoundingBoxFinder.Result);
+                // The box is never allowed to be narrower or shorter than mRadius. This keeps
+                // small trees selectable and visible to culling.
+                if (mBoundingBox.Width < mRadius)
+                    mBoundingBox.SetWidth(mRadius, true);
+                if (mBoundingBox.Height < mRadius)
+                    mBoundingBox.SetHeight(mRadius, true);
+            }
+        }
+
+        #endregion
+
+        #region Render/Selection
+        /// <summary>
+        /// Render the base and tree
+        /// </summary>
         public override void Render(float scale)
         {
-            // Below scale 0.1 the branch, its leaf and its children are not drawn.
-            float limit0 = 0.1f;
-            if (scale < limit0)
-            {
+            if(!IsVisible())
                 return;
-            }
 
-            Game.StartProfile(0, "calculate alpha");
+            Game.StartProfile(6, "Tree render");
 
-            // Fades in between scale 0.1 and 0.25; e.g. scale 0.175 gives alpha 0.5.
-            float limit1 = 0.25f;
-            float alpha = 1.0f;
-            if (scale < limit1)
+            if (Game.Instance.ColonyGame != null)
             {
-                alpha = (scale - limit0) / (limit1 - limit0);
+                System.Drawing.RectangleF screenRect = Game.Instance.ColonyGame.Camera.GetScreenRect();
+                BoundingBox2D screenBounds = new BoundingBox2D(new Vector2f(screenRect.Left, screenRect.Top),
+                new Vector2f(screenRect.Right, screenRect.Bottom));
+                // Trees whose box lies outside the camera are skipped before any drawing happens.
+                // The profile has to be stopped on this early return.
+                if (!mBoundingBox.Intersects(screenBounds))
+                {
+                    Game.StopProfile();
+                    return;
+                }
             }
-            else
-            {
-                alpha = 1;
-            }
-
-            float prevThickness = CurrentThickness;
-            if (mParent != null)
-            {
-                prevThickness = mParent.CurrentThickness;
-            }
-
-            Game.StopProfile();
-
-            Game.StartProfile(1, "draw lines");
-
-
-            // The end colour uses the worst health among this branch and its children, the start
-            // colour the worse of this branch and its parent, so redness blends along the line.
-            float badness = BadHealth;
-            foreach (TreeElement branch in mChildren)
-            {
-                badness = Math.Max(badness, branch.BadHealth);
-            }
-
-            float prevBadness = BadHealth;
-            if (Parent != null)
-            {
-                prevBadness = Math.Max(prevBadness, Parent.BadHealth);
-            }
-
-            ColorF prevColour;
-            if (Parent != null)
-                prevColour = Parent.RealColour;
-            else
-                prevColour = RealColour;
-            // Badness shifts the colour toward red: red goes up, green and blue go down, each
-            // clamped to 0..1.
-            prevColour.R = Math.Min(prevColour.R + prevBadness, 1.0f);
-            prevColour.G = Math.Max(prevColour.G - prevBadness, 0.0f);
-            prevColour.B = Math.Max(prevColour.B - prevBadness, 0.0f);
-            prevColour.A = alpha;
-
-
-            ColorF curColour = RealColour;
-            curColour.R = Math.Min(curColour.R + badness, 1.0f);
-            curColour.G = Math.Max(curColour.G - badness, 0.0f);
-            curColour.B = Math.Max(curColour.B - badness, 0.0f);
-            curColour.A = alpha;
-
-
-
-            // At small scale a plain thin line is drawn; from 0.5 up a tapered line runs from the
-            // parent's thickness to this one's, both scaled by 5.
-            if (scale < 0.5)
-            {
-                Game.DrawLine(Start, End, prevColour, curColour, CurrentThickness / 2);
-            }
-            else
-            {
-                Game.DrawLineTest(Start, End, prevColour, curColour, prevThickness * 5, CurrentThickness * 5);
-            }
-
-            Game.StopProfile();
-            Game.StartProfile(2, "draw leaves");
-
-            if (Leaf != null)
-            {
-                Leaf.Render(scale);
-            }
-
-            Game.StopProfile();
+            
 
             base.Render(scale);
-        }
-        
-        public override void CheckExpansion()
-        {
-            // While the colony game is still initialising, branches jump straight to their fully
-            // grown shape instead of animating.
-            if ((Game.Instance.ColonyGame != null) && !Game.Instance.ColonyGame.Initialised)
+
+            const float startZoom = 0.03f;
+            const float zoomTransition = 0.2f;
+
+            if (scale < zoomTransition)
             {
-                mGrowthTimer = mGrowthTime;
-                mCurrentLength = mTargetLength;
-                mCurrentThickness = mTargetThickness;
-                mFinishedGrowing = true;
-                mAngleOffset = mAngleOffsetTarget;
-                if (mParent != null)
+                float beacon = 0;
+
+                if (scale > startZoom)
                 {
-                    mCurrentAngle = mParent.CurrentAngle + mAngleOffset;
+                    // The beacon fades linearly from full strength at a scale of 0.03 or less down
+                    // to zero at 0.2. For example, a scale of 0.115 gives 0.5.
+                    beacon = 1.0f - ((scale - startZoom) / (zoomTransition - startZoom));
+                }
+                else
+                {
+                    beacon = 1.0f;
                 }
 
-                if (mLeaf != null)
-                {
-                    mLeaf.CheckExpansion();
-                }
+                ColorF c1 = ColonyGame.GetFactionColour(Owner, 1);
+                c1.A = beacon * mBeaconAlpha;
+                ColorF c2 = ColonyGame.GetFactionColour(Owner, 2);
+                c2.A = 0.0f;
+
+                Vector3f A = new Vector3f((float)Math.Cos(mAngle), (float)Math.Sin(mAngle), 0.0f);
+
+                // The beacon is a 1000-unit line along the tree's direction that fades to fully
+                // transparent at its far end.
+                Game.DrawLine(Position, Position + (A * 1000), c1, c2, 30);
+            }
+            Game.StartProfile(45, "Elements rendering");
+            Base.Render(scale);
+            Game.StopProfile();
+            if (mGame != null && mGame.DebugInfo > 0)
+            {
+                Game.Font.BatchString(mLevel.ToString(), Position, new ColorF(0.2f, 0.2f, 0.2f, 1), false, 4f / scale);
             }
 
-            base.CheckExpansion();
-        }
-        
-        public override void SnapToRest()
-        {
-            base.SnapToRest();
-            if (mLeaf != null)
+            
+
+            bool bmask = true;
+
+            if (Game.Instance.ColonyGame != null)
             {
-                mLeaf.SnapToRest();
-            }
-        }
-    }
+                System.Drawing.RectangleF screenRect = Game.Instance.ColonyGame.Camera.GetScreenRect();
+                float s = 0.0f;
+                BoundingBox2D screenBounds = new BoundingBox2D(new Vector2f(screenRect.Left + s, screenRect.Top + s),
+                    new Vector2f(screenRect.Right - s, screenRect.Bottom - s));
 
-    /// <summary>
-    /// One segment of a root that grows from an entity toward a destination as a singly linked
-    /// chain.
-    /// </summary>
-    class RootNode
-    {
-        private GameEntity mParentEntity;
-        private float mAngleFromParent;
-
-        private RootNode mParent;
-        private RootNode mChild;
-
-        private float mLength;
-        public float Angle;
-
-        public float SineCounter = 0;
-        public float SineCounterSpeed = 0.2f;
-
-        public float SineCounter2 = 0;
-        public float SineCounterSpeed2 = 0.9f;
-
-        public float Radius;
-
-        private Vector3f mPosition;
-
-        private static float mMaxLength = 20;
-        private static float mDestinationCatchDistance = 50;
-        private static float mGrowthSpeed = 20;
-
-        /// <summary>
-        /// Shared buffer for one chain's points during Render; it holds at most 1028 nodes.
-        /// </summary>
-        private static Vector3f[] mDrawArray = new Vector3f[1028];
-        private static int mDrawIndex;
-        private int mOwner = 0;
-
-        private State mState;
-        private enum State
-        {
-            Growing = 0,
-            Parent
-            , EndPoint,
-        }
-
-        private const float GateDuration = 2.0f;
-        private const int MaxRootLength = 1028;     //!< Maximum length of the root.
-
-        public bool IsSurfaceNode
-        {
-            get
-            {
-                return (mParent == null);
-            }
-        }
-
-        public bool IsEndPoint
-        {
-            get
-            {
-                return (mState == State.EndPoint);
-            }
-        }
-
-        public RootNode Child
-        {
-            get
-            {
-                return mChild;
-            }
-        }
-
-        public int Owner
-        {
-            get
-            {
-                return mOwner;
-            }
-            set
-            {
-                mOwner = value;
-            }
-        }
-
-        /// <summary>
-        /// Only the surface node acts as a gate, opening once SineCounter passes 2 and then
-        /// restarting the count.
-        /// </summary>
-        public bool TryEnter()
-        {
-            if (mParent != null)
-            {
-                return false;
+                if (!mBoundingBox.Intersects(screenBounds))
+                    bmask = false;
             }
 
-            if (SineCounter > GateDuration)
+            if (!bmask)
             {
-                SineCounter = 0;
-                return true;
-            }
-
-            return false;
-        }
-        
-        public void UpdateSurfaceNodePos()
-        {
-            if (mParentEntity != null)
-            {
-                Vector3f pos = mParentEntity.Position + new Vector3f(mAngleFromParent) * mLength;
-                mPosition = pos;
-            }
-        }
-
-        /// <summary>
-        /// Surface node placed at length along angle from the entity; it keeps the distance to the
-        /// destination as Radius for steering its descendants.
-        /// </summary>
-        public RootNode(GameEntity parentEntity, float angle, float length, Vector3f destination, int owner)
-        {
-            mParentEntity = parentEntity;
-            Vector3f pos = parentEntity.Position + new Vector3f(angle) * length;
-
-            mGrowthSpeed = Globals.Structures.RootSpeed;
-            mPosition = pos;
-            mAngleFromParent = angle;
-            mLength = length;
-
-            Vector3f dest = destination - pos;
-            Radius = dest.Length;
-            Angle = dest.Direction;
-            SineCounterSpeed = 0.03f + (float)(Game.GameRandom.NextDouble() * 0.3f);
-            SineCounterSpeed2 = 0.2f + (float)(Game.GameRandom.NextDouble() * 0.6f);
-
-            // Random phases give each root its own wiggle.
-            SineCounter = (float)(Math.PI * 2.0 * Game.GameRandom.NextDouble());
-            SineCounter2 = (float)(Math.PI * 2.0 * Game.GameRandom.NextDouble());
-
-            Angle += (float)Math.Sin(SineCounter) * SineCounter2 * 0.1f;
-
-            mChild = new RootNode(this, destination);
-        }
-
-
-        /// <summary>
-        /// Child node starting at the parent's position; within 50 of the destination it becomes
-        /// the end point and stops steering.
-        /// </summary>
-        public RootNode(RootNode parent, Vector3f destination)
-        {
-            mOwner = parent.Owner;
-            mPosition = parent.Position;
-            mParent = parent;
-
-            Radius = parent.Radius;
-            Vector3f dest = destination - parent.Position;
-
-            float l = dest.Length;
-
-            if (l < mDestinationCatchDistance)
-            {
-                mState = State.EndPoint;
-                float a = dest.Direction;
-                Angle = parent.Angle;              
+                Game.StopProfile();
                 return;
             }
-            else
-            {
-                float a = dest.Direction;
-                Angle = parent.Angle;
 
-
-                SineCounterSpeed = parent.SineCounterSpeed;
-                SineCounterSpeed2 = parent.SineCounterSpeed2;
-
-                // Both phase counters advance from the parent's values and wrap at 2π, so the
-                // wiggle is continuous along the chain.
-                SineCounter2 = parent.SineCounter2 + parent.SineCounterSpeed2;
-                if (SineCounter2 > (float)(Math.PI * 2.0))
-                {
-                    SineCounter2 -= (float)(Math.PI * 2.0);
-                }
-                SineCounter = parent.SineCounter + parent.SineCounterSpeed + (float)Math.Sin(SineCounter2) * parent.SineCounterSpeed;
-                if (SineCounter > (float)(Math.PI * 2.0))
-                {
-                    SineCounter -= (float)(Math.PI * 2.0);
-                }
-
-                Angle += (float)Math.Sin(SineCounter) * (0.4f);
-
-                const float DestAngleChange = 0.8f;
-                // Pull toward the destination is weakest midway; e.g. at l equal to half Radius
-                // the factor is 1 - 0.8 = 0.2, and near either end it nears 1.
-                float catchFactor = 1 - (float)Math.Sin((1 - (l / Radius)) * Math.PI) * DestAngleChange;
-                Angle += Utils.AngularDifference(a, Angle) * catchFactor;
-            }
+            Game.StopProfile();
         }
 
-
-
-        /// <summary>
-        /// Builds the entire chain at once with full-length segments instead of growing over time.
-        /// </summary>
-        public void AutoGrow(Vector3f destination)
+        public void DrawInfo(System.Drawing.Point P)
         {
-            if (mState != State.EndPoint)
-            {
-                mState = State.Parent;
-                if (mParent != null)
-                {
-                    mLength = mMaxLength;
-                    mPosition = mParent.Position + new Vector3f(Angle) * mLength;
-                }
-                else
-                {
-                    UpdateSurfaceNodePos();
-                }
-                mChild = new RootNode(this, destination);
-                mChild.AutoGrow(destination);
-            }
+            Game.Font.PrintString(mLevel.ToString(), P.X, P.Y, System.Drawing.Color.DarkGreen);
         }
 
-        /// <summary>
-        /// Returns true while any node in the chain is still growing.
-        /// </summary>
-        public bool Update(float time, Vector3f destination)
+        public override void Select()
         {
-            if (mState != State.EndPoint)
+        }
+
+        #endregion
+
+        #region Virtuals
+
+        /// <summary>
+        /// Move to the next Level
+        /// </summary>
+        public virtual void LevelUp()
+        {
+            // Below MaxLevel the tree advances one level. At MaxLevel it expands one final time
+            // and records the full-grown event only once, guarded by mFinishedLevellingUp.
+            if (mLevel < MaxLevel)
             {
-                mState = State.Parent;
-                if (mParent != null)
+                AutoGrowRoot();
+
+                mLevel++;
+
+                // The length of the level just finished is banked before GetNextLevelAge replaces
+                // it, which keeps TotalAge continuous.
+                mAgeSum += mNextLevelAge;
+                mAge = 0;
+                GetNextLevelAge();
+
+                // The shade falls by 0.25 per level, from 0.75 at level 1 down to 0 at level 4.
+                float shade = 1.0f - 0.25f * Math.Min(mLevel, MaxLevel);
+                Base.Colour = new ColorF(shade, shade, shade, 1);
+
+                Expand(mNextLevelAge);
+            }
+            else if(mLevel == MaxLevel && !mFinishedLevellingUp)
+            {
+                Expand(mNextLevelAge);
+                
+                mFinishedLevellingUp = true;
+
+
+                // Owner 1 is the one whose statistics are recorded.
+                if (mOwner == 1)
                 {
-                    if (mChild == null)
+                    Game.Instance.DataRecorder.RecordTreeGrownToFull();
+                }
+            }
+
+            if (ParentAsteroid.IsVisible() && this.OnScreen)
+            {
+                if(this.OnScreen)
+                {
+                    PlaySound();
+                }
+
+                #region Effects
+                // From level 2 onwards, particles burst from every branch tip, five per tip, and
+                // they get faster with each level. Level 1 instead sprays 20 particles from the
+                // base.
+                if (mLevel > 1 && mGame != null)
+                {
+                    TreeWalkerEndFinder w = new TreeWalkerEndFinder(Base);
+                    w.Walk();
+
+                    foreach (TreeElement t in w.Result)
                     {
-                        mState = State.Growing;
-                        // Only the last node grows; when it passes the maximum length of 20 it is
-                        // clamped and spawns the next node.
-                        mLength += time * mGrowthSpeed;
-                        mPosition = mParent.Position + new Vector3f(Angle) * mLength;
-                        if (mLength > mMaxLength)
+                        for (int i = 0; i < 5; i++)
                         {
-                            mLength = mMaxLength;
-                            mChild = new RootNode(this, destination);
+                            float Angle = t.CurrentAngle + ((float)Game.GameRandom.NextDouble() - 0.5f);
+                            float Speed = 30 + (float)Game.GameRandom.NextDouble() * 30;
+                            Speed *= (mLevel + 2);
+                            ColorF c = ColonyGame.GetFactionColour(Owner, i);
+                            mGame.Particle(ParticleType.Spot, t.End, new Vector3f(Angle) * Speed, c, c);
                         }
                     }
-                    else
+                }
+                else if(mGame != null)
+                {
+                    for (int i = 0; i < 20; ++i)
                     {
-                        mState = State.Parent;
+                        float Angle = this.mAngle + ((float)Game.GameRandom.NextDouble() - 0.5f);
+                        float Speed = 30 + (float)Game.GameRandom.NextDouble() * 30;
+                        Speed *= 6;
+                        ColorF c = ColonyGame.GetFactionColour(Owner, i % 5);
+                        mGame.Particle(ParticleType.Spot, Position, new Vector3f((float)Math.Cos(Angle) * Speed, (float)Math.Sin(Angle) * Speed, 0), c, c);
                     }
+                }
+
+                #endregion
+            }
+            
+        }
+
+        public virtual void PlaySound() { }
+
+        /// <summary>
+        /// Find out what the age should be for the next level
+        /// </summary>
+        protected virtual void GetNextLevelAge()
+        {
+            // Levels outside 1 to 4, such as 0, fall back to LevelTime1.
+            switch (mLevel)
+            {
+                case 1:
+                default:
+                    mNextLevelAge = Globals.Structures.LevelTime1;
+                    break;
+                case 2:
+                    mNextLevelAge = Globals.Structures.LevelTime2;
+                    break;
+                case 3:
+                    mNextLevelAge = Globals.Structures.LevelTime3;
+                    break;
+                case 4:
+                    mNextLevelAge = Globals.Structures.LevelTime4;
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Destroy itself and remove from the parent system
+        /// </summary>
+        public void Destroy()
+        {
+            PlayDeathSound();
+            // The surface node is removed only while the root is still growing. A finished root
+            // stays on the asteroid.
+            if (mRootGrowing)
+            {
+                mParentAsteroid.RemoveSurfaceNode(mSurfaceNode);
+                mSurfaceNode = null;
+            }
+            DestroyGrowth();
+
+            mParentAsteroid.Structures.Remove(this);
+            Active = false;
+        }
+
+        private void PlayDeathSound()
+        {
+            int distance = 0;
+            int pan = 0;
+            int volume = 0;
+            GetSoundVolumes(ref distance, ref pan, ref volume, Globals.Structures.SoundVolume);
+            if (volume > 0)
+            {
+                if (mOwner == 1)
+                {
+                    Game.Instance.TreeSounds.PlaySound("death1", volume, distance, pan);
                 }
                 else
                 {
-                    if (mParentEntity != null)
+                    Game.Instance.TreeSounds.PlaySound("death2", volume, distance, pan);
+                }
+            }
+        }
+
+
+        /// <summary>
+        /// Subtract Health from the tree and destroys the tree if health &lt; 0
+        /// </summary>
+        /// <param name="A"></param>
+        public void AttackedBy(Agent A)
+        {
+            // Agents that share the asteroid's owner do no damage. The check compares against the
+            // asteroid's owner, not the tree's own owner.
+            if (A.Owner != mParentAsteroid.Owner)
+            {
+                float damage = A.Damage;
+                float mult = GetDamageMultiplier();
+                if (mult < 0)
+                {
+                    throw new Exception("wrong numbers!!!");
+                }
+                mCurrentEnergy -= damage * mult;
+                // Destruction is triggered only when energy goes below zero, so a value of exactly
+                // 0 survives. The Active checks stop a tree that is already destroyed from being
+                // recorded twice.
+                if (mCurrentEnergy < 0)
+                {
+                    if (mOwner != 1 && A.Owner == 1 && Active)
                     {
-                        Vector3f pos = mParentEntity.Position + new Vector3f(mAngleFromParent) * mLength;
-                        mPosition = pos;
+                        Game.Instance.DataRecorder.RecordEnemyTreeDestroyed();
                     }
+                    if (mOwner == 1 && Active && A.IsVisible(1))
+                    {
+                        Game.Instance.DataRecorder.RecordPlayerTreeDestroyed();
+                    }
+
+                    Destroy();
                 }
             }
-            else
-            {
-                // The end point also extends up to the maximum length but never spawns a child.
-                if (mLength < mMaxLength)
-                {
-                    mLength += time * mGrowthSpeed;
-                    mPosition = mParent.Position + new Vector3f(Angle) * mLength;
-                }
-            }
-
-            bool complete = mState != State.Growing;
-
-            if (mChild != null)
-            {
-                // Ownership flows down the chain on every update, so changing the surface node's
-                // owner reaches all nodes.
-                mChild.Owner = mOwner;
-                if (mChild.Update(time, destination))
-                {
-                    complete = false;
-                }
-            }
-
-            return !complete;
         }
 
-        
-        public void Render(ColorF col)
+        protected virtual float GetDamageMultiplier()
         {
-            // The surface node resets the shared buffer; the last node draws the collected points,
-            // with the last segment's growth given as a fraction of 20.
-            if (mParent == null)
-            {
-                mDrawIndex = 0;
-            }
-            mDrawArray[mDrawIndex] = mPosition;
-            mDrawIndex++;
-            if (mChild != null)
-            {
-                mChild.Render(col);
-            }
-            else
-            {
-                Game.DrawRoot(Game.TextureIndex.Point, mDrawArray, mDrawIndex - 1, col, mLength / mMaxLength, 15f);
-            }
+            // The multiplier moves from MinDamage at age 0 toward MinDamage minus the gap to
+            // MaxDamage at full age, and DamagePower shapes the curve. A negative result makes
+            // AttackedBy throw.
+            return Globals.Structures.MinDamage - Math.Abs(Globals.Structures.MaxDamage - Globals.Structures.MinDamage) * (float)Math.Pow(Math.Min(TotalAge, MaxTotalAge) / MaxTotalAge ,Globals.Structures.DamagePower);
         }
 
-        public Vector3f Position
+        /// <summary>
+        /// Expand the correct stuff
+        /// </summary>
+        /// <param name="nextDuration"></param>
+        public void Expand(float nextDuration)
         {
-            get
+            if (Base != null)
             {
-                return mPosition;
+                Base.CheckExpansion();
             }
-            set
-            {
-                mPosition = value;
-            }
+            // The null check above does not protect this call.
+            Base.Expand(nextDuration);
         }
+
+        #endregion
 
         public void Move(Vector3f offset)
         {
-            mPosition += offset;
-            if (mChild != null)
-            {
-                mChild.Move(offset);
-            }
+            Position = Position + offset;
+            UpdatePosFromRootNode();    // rationalise surface node, tree base
+            UpdateSpatialPartition();   
         }
 
-        public void SurfaceNodeUpdate(float time)
+        public void UpdatePosFromRootNode()
         {
-            SineCounter += time;
+            // The surface node's position takes precedence over the offset that was just applied.
+            this.Position = mSurfaceNode.Position;
+            this.Base.Start = this.Position;
+            this.Base.Update(0.1f, this.Angle, this.Position);
         }
 
-        
+        public Asteroid ParentAsteroid { get { return this.mParentAsteroid; } set { this.mParentAsteroid = value; } }
+
+        #region Flower Growth
+
+        protected enum FlowerGrowthStage
+        {
+            Barren = 0,
+            Waiting = 1,
+            OnTimer = 2,
+            Growing = 3,
+            FullyGrown = 4,
+            Plucked = 5,
+        }
+
+        #endregion
     }
 }
