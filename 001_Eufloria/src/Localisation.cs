@@ -44,14 +44,14 @@ namespace Eufloria
                 for (int i = 0; i < numLangs; i++)
                 {
                     //i+1 to ignore the first column
-                    string father = langs[i+1];
-                    mLanguages.Add(father);
+                    string languageName = langs[i+1];
+                    mLanguages.Add(languageName);
                     //if this language is the one from options, select it
                     if (i == Globals.P.Language)
-                        mCurrentLanguage = father;
+                        mCurrentLanguage = languageName;
 
                     Dictionary<string, string> newLangDict = new Dictionary<string, string>();
-                    mStringData[father] = newLangDict;
+                    mStringData[languageName] = newLangDict;
                 }
                 if (mCurrentLanguage == null)
                 {

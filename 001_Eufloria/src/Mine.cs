@@ -552,13 +552,13 @@ namespace Eufloria
 
         public void SoundLoopUpdate()
         {
-            float minDistance = Globals.Flowers.MaxVolume;
+            float maxVolume = Globals.Flowers.MaxVolume;
 
             int leftSoundVolume = 0;
             int rightSoundVolume = 0;
             int soundVolume = 0;
             
-            GetSoundVolumes(ref leftSoundVolume, ref rightSoundVolume, ref soundVolume, minDistance);
+            GetSoundVolumes(ref leftSoundVolume, ref rightSoundVolume, ref soundVolume, maxVolume);
             mTargetVolume = soundVolume;
 
             if (mStateMachine.CurrentState.Name == State.OnTree 

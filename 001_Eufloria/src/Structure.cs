@@ -675,19 +675,19 @@ namespace Eufloria
 
         private void PlayDeathSound()
         {
-            int distance = 0;
-            int pan = 0;
+            int left = 0;
+            int right = 0;
             int volume = 0;
-            GetSoundVolumes(ref distance, ref pan, ref volume, Globals.Structures.SoundVolume);
+            GetSoundVolumes(ref left, ref right, ref volume, Globals.Structures.SoundVolume);
             if (volume > 0)
             {
                 if (mOwner == 1)
                 {
-                    Game.Instance.TreeSounds.PlaySound("death1", volume, distance, pan);
+                    Game.Instance.TreeSounds.PlaySound("death1", volume, left, right);
                 }
                 else
                 {
-                    Game.Instance.TreeSounds.PlaySound("death2", volume, distance, pan);
+                    Game.Instance.TreeSounds.PlaySound("death2", volume, left, right);
                 }
             }
         }

@@ -202,10 +202,10 @@ namespace Eufloria
                     int NumParticles = 6;
                     for (int i = 0; i < NumParticles; i++)
                     {
-                        Vector3f Parva = new Vector3f((s.FacingAngle - 0.1f + 0.2f * (float)Game.GameRandom.NextDouble())) * -(10.0f + (float)Game.GameRandom.NextDouble() * 60.0f);
+                        Vector3f velocity = new Vector3f((s.FacingAngle - 0.1f + 0.2f * (float)Game.GameRandom.NextDouble())) * -(10.0f + (float)Game.GameRandom.NextDouble() * 60.0f);
                         GameEntity.CGame.Particle(ParticleType.Wing,
                             Pos,
-                            Parva,
+                            velocity,
                             ColonyGame.GetFactionColour(Owner, Game.GameRandom.Next(2, 5)),
                             ColonyGame.GetFactionColour(Owner, Game.GameRandom.Next(2, 5)));
                     }
@@ -218,17 +218,17 @@ namespace Eufloria
         /// </summary>
         public override void PlaySound()
         {
-            int distance = 0;
-            int pan = 0;
+            int left = 0;
+            int right = 0;
             int volume = 0;
-            GetSoundVolumes(ref distance, ref pan, ref volume, Globals.Structures.SoundVolume);
+            GetSoundVolumes(ref left, ref right, ref volume, Globals.Structures.SoundVolume);
             if (volume > 0)
             {
                 // mLevel is at least 1 when this is called from LevelUp, so the samples used are
                 // tree0 through tree3.
                 int iSample = Math.Min(mLevel - 1, MaxLevel);
                 
-                Game.Instance.TreeSounds.PlaySound("tree" + iSample, volume, distance, pan);
+                Game.Instance.TreeSounds.PlaySound("tree" + iSample, volume, left, right);
             }
         }
 

@@ -38,12 +38,12 @@ namespace Eufloria.Generation
             #region Get Point and flip it around the centre
             // The distance is measured from the centre, scaled per axis, so unequal scales give an
             // ellipse.
-            float City = (float)(mHalfWidth - mX) / mXScale;
-            float Cityy = ((float)(mHeight / 2) - mY) / mYScale;
+            float nx = (float)(mHalfWidth - mX) / mXScale;
+            float ny = ((float)(mHeight / 2) - mY) / mYScale;
             #endregion
 
 
-            float dist = (float)Math.Sqrt(City * City + Cityy * Cityy);
+            float dist = (float)Math.Sqrt(nx * nx + ny * ny);
             if (dist > mMaxRadius)
                 a = 0;
             else if (dist > mMinRadius)
