@@ -230,7 +230,7 @@ namespace Eufloria
 						{
 							seedlings += Game.Instance.DataRecorder.Records.mHiddenSeedlingsFoundRecords[x];
 						}
-						ret = seedlings >= (int) 700;
+						ret = seedlings >= 700;
 						break;
 					case Awards.Aggressor:
 						ret = false;	// Destroy 200 hostile plants, handled in game..

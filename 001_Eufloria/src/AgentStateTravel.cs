@@ -50,7 +50,7 @@ namespace Eufloria
             // Uniform in [Min, Max); for example a draw of 0.5 gives 1.0 + 0.3 * 0.5 = 1.15
             // seconds.
             mCheckNearbyAsteroidTimer = mCheckNearbyAsteroidTimeMin +
-                (float)(mCheckNearbyAsteroidTimeMax - mCheckNearbyAsteroidTimeMin) * (float)Game.GameRandom.NextDouble();
+                (mCheckNearbyAsteroidTimeMax - mCheckNearbyAsteroidTimeMin) * (float)Game.GameRandom.NextDouble();
         }
 
         public override void onExit()

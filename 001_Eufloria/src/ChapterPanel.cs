@@ -120,7 +120,7 @@ namespace Eufloria
                     if (mDarkMode)
                     {
                         bool ok = false;
-                        int progress = (int)Globals.P.LevelProgress2;
+                        int progress = Globals.P.LevelProgress2;
                         if (num <= progress)
                             ok = true;
                         if ((Globals.P.LevelCompleteMask2 & (1 << (num))) != 0)
@@ -137,7 +137,7 @@ namespace Eufloria
                     else
                     {
                         bool ok = false;
-                        int progress = (int)Globals.P.LevelProgress;
+                        int progress = Globals.P.LevelProgress;
                         if (num <= progress)
                             ok = true;
                         if ((Globals.P.LevelCompleteMask & (1 << (num))) != 0)

@@ -1734,7 +1734,7 @@ namespace Eufloria
 			// create a ring of a few asteroids up to the new asteroid radius
 			// first decide how many evenly spaced inner asteroids we can have
 			float circum = 2 * (float)(centreRadius * Math.PI);
-			int maxInnerAsteroids = (int)(numAsteroids);
+			int maxInnerAsteroids = numAsteroids;
 			int innerAsteroids = Math.Min(maxInnerAsteroids, (int)(circum / Globals.G.MinAsteroidSeparation));
 			int outerAsteroids = (maxInnerAsteroids - innerAsteroids);
 

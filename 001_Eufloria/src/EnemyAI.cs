@@ -1429,7 +1429,7 @@ namespace Eufloria
             {
               // This is our rating over all enemy ratings there. Only fights where we hold more
               // than 30% (the default) of their strength are considered.
-              float proportion = (float)myThreat / (float)enemyThreat;
+              float proportion = myThreat / enemyThreat;
 
               if (proportion > mRecognisableThreatProportion)
               {

@@ -190,7 +190,7 @@ namespace Eufloria{
 
             DrawLoadingScreen();
 
-            mToolTipDelay = (float)Globals.P.ToolTipWait;
+            mToolTipDelay = Globals.P.ToolTipWait;
             mSoundManager.Volume = 1.0f;
 
             Mixer.Initialize();
@@ -708,7 +708,7 @@ namespace Eufloria{
                 clickedOnUI = true;
             }
 
-            mToolTipDelay = (float)Globals.P.ToolTipWait;
+            mToolTipDelay = Globals.P.ToolTipWait;
 
             if (mReallyQuit != null)
             {

@@ -120,7 +120,7 @@ namespace Eufloria {
 
             // The current speed moves toward the target speed by at most 60 per second and is
             // clamped so it never overshoots.
-            float speedChange = (float)time * 60;
+            float speedChange = time * 60;
             if ( mTargetSpeed < mCurrentSpeed ) { speedChange = -speedChange; }
             if ( System.Math.Abs( mTargetSpeed - mCurrentSpeed ) < System.Math.Abs( speedChange ) ) { speedChange = mTargetSpeed - mCurrentSpeed; }
             Accelerate( speedChange, 1 );

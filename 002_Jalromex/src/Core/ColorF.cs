@@ -31,10 +31,10 @@ namespace Jalromex.Core
         /// </summary>
         public ColorF(Color color)
         {
-            this.mA = ((float)((float)color.A / 255.0f));
-            this.mR = ((float)((float)color.R / 255.0f));
-            this.mG = ((float)((float)color.G / 255.0f));
-            this.mB = ((float)((float)color.B / 255.0f));
+            this.mA = (float)color.A / 255.0f;
+            this.mR = (float)color.R / 255.0f;
+            this.mG = (float)color.G / 255.0f;
+            this.mB = (float)color.B / 255.0f;
         }
 
         public ColorF(Vector3f color)

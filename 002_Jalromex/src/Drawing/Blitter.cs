@@ -374,10 +374,10 @@ namespace Jalromex.Drawing
                     mVerts[mVertexCounter + i].y = verts[i].Y;
                     mVerts[mVertexCounter + i].z = verts[i].Z;
 
-                    mColours[mVertexCounter + i].r = (float)color.R;
-                    mColours[mVertexCounter + i].g = (float)color.G;
-                    mColours[mVertexCounter + i].b = (float)color.B;
-                    mColours[mVertexCounter + i].a = (float)color.A;
+                    mColours[mVertexCounter + i].r = color.R;
+                    mColours[mVertexCounter + i].g = color.G;
+                    mColours[mVertexCounter + i].b = color.B;
+                    mColours[mVertexCounter + i].a = color.A;
                 }
 
                 mVertexCounter += 4;

@@ -272,10 +272,10 @@ namespace Jalromex.Drawing
                         mNormals[mVertexCounter + i].z = normal.Z;
                     }
 
-                    mColours[mVertexCounter + i].r = (float)color.R;
-                    mColours[mVertexCounter + i].g = (float)color.G;
-                    mColours[mVertexCounter + i].b = (float)color.B;
-                    mColours[mVertexCounter + i].a = (float)color.A;
+                    mColours[mVertexCounter + i].r = color.R;
+                    mColours[mVertexCounter + i].g = color.G;
+                    mColours[mVertexCounter + i].b = color.B;
+                    mColours[mVertexCounter + i].a = color.A;
                 }
 
                 mVertexCounter += mPrimitiveSize;
@@ -342,10 +342,10 @@ namespace Jalromex.Drawing
                     mVerts[mVertexCounter + i].y = verts[i].Y;
                     mVerts[mVertexCounter + i].z = verts[i].Z;
                     
-                    mColours[mVertexCounter + i].r = (float)color.R;
-                    mColours[mVertexCounter + i].g = (float)color.G;
-                    mColours[mVertexCounter + i].b = (float)color.B;
-                    mColours[mVertexCounter + i].a = (float)color.A;
+                    mColours[mVertexCounter + i].r = color.R;
+                    mColours[mVertexCounter + i].g = color.G;
+                    mColours[mVertexCounter + i].b = color.B;
+                    mColours[mVertexCounter + i].a = color.A;
                 }
 
                 mVertexCounter += mPrimitiveSize;
@@ -482,7 +482,7 @@ namespace Jalromex.Drawing
             // Flush.
             Tao.OpenGl.Gl.glTexParameteri(Tao.OpenGl.Gl.GL_TEXTURE_2D, Tao.OpenGl.Gl.GL_TEXTURE_MIN_FILTER, mGlMinFilter);
             Tao.OpenGl.Gl.glTexParameteri(Tao.OpenGl.Gl.GL_TEXTURE_2D, Tao.OpenGl.Gl.GL_TEXTURE_MAG_FILTER, mGlMagFilter);
-            Tao.OpenGl.Gl.glHint(Tao.OpenGl.Gl.GL_PERSPECTIVE_CORRECTION_HINT, (int)mGlPerspectiveCorrection);
+            Tao.OpenGl.Gl.glHint(Tao.OpenGl.Gl.GL_PERSPECTIVE_CORRECTION_HINT, mGlPerspectiveCorrection);
         }
     }
 }

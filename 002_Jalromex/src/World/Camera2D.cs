@@ -135,8 +135,8 @@ namespace Jalromex.World
 
             // Depending on the zoom factor, figure out what this means
             // First find out at a constant zoom where the middle is
-            int xmiddle = (int)(mScreenCx / 2);
-            int ymiddle = (int)(mScreenCy / 2);
+            int xmiddle = mScreenCx / 2;
+            int ymiddle = mScreenCy / 2;
             Vector2f topleft = new Vector2f(mPosition.X, mPosition.Y);
             topleft.X -= xmiddle;
             topleft.Y -= ymiddle;
@@ -162,8 +162,8 @@ namespace Jalromex.World
 
             // Depending on the zoom factor, figure out what this means
             // First find out at a constant zoom where the middle is
-            int xmiddle = (int)(mScreenCx / 2);
-            int ymiddle = (int)(mScreenCy / 2);
+            int xmiddle = mScreenCx / 2;
+            int ymiddle = mScreenCy / 2;
             Rectangle screenrect = new Rectangle((int)(mPosition.X - xmiddle), (int)(mPosition.Y - ymiddle), 
                 mScreenCx, mScreenCy);
             return screenrect;

@@ -118,7 +118,7 @@ namespace Jalromex.Drawing.Primitives
                     // unit offset (1, 0, 0) before the transform. Slice numSlices is never made,
                     // and the draw methods close the ring.
                     float longitude = ((float)j / numSlices);
-                    float angle = (float)longitude * (float)Math.PI * 2.0f;
+                    float angle = longitude * (float)Math.PI * 2.0f;
 
                     Vector3f pos = new Vector3f((float)Math.Sin(angle), (float)Math.Cos(angle), 0.0f);
                     pos = pos.Transform(matrix);
