@@ -210,7 +210,7 @@ namespace Eufloria
 						double time = 0;
 						// Adds up the times of levels 0 to 24. The total must be under 10*60*60 =
 						// 36000 seconds.
-						for (int x = 0; x < 25; x++)
+						for (int x = 0; x < GameDataRecorder.NumLevels; x++)
 						{
 							time += Game.Instance.DataRecorder.Records.mLevelTimeRecords[x];
 						}
@@ -226,7 +226,7 @@ namespace Eufloria
 						break;
 					case Awards.Hero:
 						int seedlings = 0;
-						for ( int x = 0; x < 25; x++ )
+						for ( int x = 0; x < GameDataRecorder.NumLevels; x++ )
 						{
 							seedlings += Game.Instance.DataRecorder.Records.mHiddenSeedlingsFoundRecords[x];
 						}

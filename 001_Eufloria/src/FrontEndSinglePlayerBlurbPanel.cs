@@ -88,7 +88,7 @@ namespace Eufloria
                     double total = 0;
                     // The total adds all 25 records, including dark-mode entries skipped by the
                     // completion check.
-                    for (int i = 0; i < 25; ++i)
+                    for (int i = 0; i < GameDataRecorder.NumLevels; ++i)
                     {
                         if (darkmode)
                             total += Game.Instance.DataRecorder.Records.mDMMLevelTimeRecords[i];

@@ -184,7 +184,7 @@ namespace Eufloria
 		float mSendCircleRadiusMaxWorld = 500;
 		float mSendCircleRadius = 100;
 
-		Highlight[] mHighlights = new Highlight[24];
+		Highlight[] mHighlights = new Highlight[mNumHightlights];
 		int mCurrentHighlight = 0;
 
 		GameEntity mPreviousDrawHighlight = null;

@@ -66,7 +66,7 @@ namespace Eufloria
 
             // Mine cycle: Barren until enhanced, then Waiting, then OnTimer with zero delay, then
             // Growing once AddFlower succeeds.
-            if (mLevel >= 4 && Globals.Flowers.Available != 0)
+            if (mLevel >= MaxLevel && Globals.Flowers.Available != 0)
             {
                 if (mFlowerGrowthStage == FlowerGrowthStage.Barren)
                 {
