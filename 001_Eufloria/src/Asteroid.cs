@@ -719,7 +719,7 @@ class Asteroid : GameEntity
         }
 
         mCurrentAtmosphereColour = mTargetAtmosphereColour = ColonyGame.GetFactionColour(Owner, 2);
-        mCurrentCoreColour = mCurrentCoreColour = ColonyGame.GetFactionColour(Owner, 1);
+        mCurrentCoreColour = ColonyGame.GetFactionColour(Owner, 1);
 
         if (mGame.LevelType == Game.LevelType.DarkMode)
         {
