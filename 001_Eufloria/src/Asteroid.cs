@@ -2225,10 +2225,12 @@ class Asteroid : GameEntity
             int attempts = Game.GameRandom.Next(count);
             int tries = 0;
             Agent seedling = null;
+            bool unavailable;
             do
             {
                 // Wraparound uses the list's current length.
                 seedling = mPresentSeedlings[faction][attempts];
+                unavailable = seedling.StateMachine.CurrentState.Name == Agent.State.Dead || seedling.StateMachine.CurrentState.Name == Agent.State.Plant;
                 attempts++;
                 if (attempts >= count)
                 {
@@ -2236,8 +2238,8 @@ class Asteroid : GameEntity
                 }
                 tries++;
             }
-            while (tries < count && (seedling.StateMachine.CurrentState.Name == Agent.State.Dead || seedling.StateMachine.CurrentState.Name == Agent.State.Plant));
-            if (seedling.StateMachine.CurrentState.Name == Agent.State.Dead || seedling.StateMachine.CurrentState.Name == Agent.State.Plant)
+            while (tries < count && unavailable);
+            if (unavailable)
             {
                 break;
             }
