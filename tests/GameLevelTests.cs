@@ -829,8 +829,17 @@ function OnMouseRightUpScreen(x, y) r.rightUpScreen = x end
                 return tree;
             }));
 
-            // Seedlings that are planting are passed over: the one that is not is removed.
+            // A seedling that the pool hands out again after it was enhanced is a plain one.
             mGame.Until(() => home.GetNumSeedlings(1) == 3);
+            Assert.True(level.On(() =>
+            {
+                Agent reused = home.Seedlings(1)[2];
+                reused.Enhanced = true;
+                reused.Activate(home.Attribs);
+                return !reused.Enhanced && reused.AttackRange == home.Seedlings(1)[0].AttackRange;
+            }));
+
+            // Seedlings that are planting are passed over: the one that is not is removed.
             mGame.Do(() => { home.Seedlings(1)[0].Plant(home.Position); home.Seedlings(1)[1].Plant(home.Position); });
             Assert.Equal(new[] { Agent.State.Plant, Agent.State.Plant, Agent.State.Dead }, level.On(() =>
             {

@@ -315,8 +315,8 @@ namespace Eufloria
       mCurrentTargetStructure = null;
       mCurrentTarget = null;
 
-      SetEnhancedValues();
       mEnhanced = false;
+      SetEnhancedValues();
     }
 
     // Travel to this Asteroid
