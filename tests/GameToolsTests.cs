@@ -242,6 +242,17 @@ namespace Tests
             DebugWindow debug = (DebugWindow)Member(level, "mDebugWindow");
             Tap(Key.F4);
             Assert.False(debug.Hidden);
+            // With it open, a middle click spies on the asteroid under the mouse, one that is
+            // stored in a quad below the root.
+            Asteroid spied = level.Asteroids.Actives.First(a => a.SpatialTreeNode != level.QuadTree);
+            mGame.Do(() => { level.LimitCamera = false; level.SetCameraPosition(spied.Position.X, spied.Position.Y); });
+            mGame.Ticks(2);
+            Jalromex.Maths.Vector2f at = level.GetScreenCoords(spied.Position);
+            mGame.Do(() => LevelTestInput.Move((int)at.X, (int)at.Y));
+            mGame.Do(() => LevelTestInput.Press((int)at.X, (int)at.Y, 2));
+            mGame.Do(() => LevelTestInput.Release((int)at.X, (int)at.Y, 2));
+            mGame.Ticks(1);
+            Assert.Same(spied, Member(debug, "mSpyEntity"));
             Tap(Key.F4);
             Assert.True(debug.Hidden);
 

@@ -162,16 +162,14 @@ namespace Eufloria
             Vector3f mouseInWorldSpace = game.Camera.GetMouseWorldPos();
             Vector2f mousev2 = new Vector2f(mouseInWorldSpace.X, mouseInWorldSpace.Y);
 
-            // Checks the quad under the mouse, then each of its parents in turn.
+            // Checks the quad under the mouse, then each of its parents in turn. The nearest hit in
+            // any of them is highlighted.
+            mSpyHighlight = null;
+            float skipTime = 1000;
             for (QuadTree quad = Game.Instance.ColonyGame.QuadTree.Locate(mousev2); quad != null; quad = quad.Parent)
             {
                 float scale = game.Camera.Scale;
-                float skipTime = 1000;
                 float time = skipTime;
-                // The highlight is reset at every quad level, so only a hit in the last level
-                // searched survives; a hit in a child quad is discarded when its parent is
-                // searched.
-                mSpyHighlight = null;
 
                 foreach (GameEntity entity in quad.Entities)
                 {
