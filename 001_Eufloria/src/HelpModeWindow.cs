@@ -612,10 +612,7 @@ namespace Eufloria
 
                     case 2: // done button
                     {
-                        // Done only closes when no colony game exists; otherwise the message is
-                        // used up and the window stays open.
-                        if (mGame == null)
-                            Close();
+                        Close();
 
                         return true;
                     }
