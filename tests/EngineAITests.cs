@@ -40,6 +40,27 @@ namespace Tests
             public override void RenderClosedNode(Cell node, Cell parent) { }
         }
 
+        // Cells joined by weighted edges, each listed from both ends in the order joined; no
+        // heuristic.
+        class GraphSpec : PathSpec<Cell>
+        {
+            Dictionary<Cell, Dictionary<Cell, float>> mEdges = new Dictionary<Cell, Dictionary<Cell, float>>();
+            public GraphSpec(Cell start, Cell end) : base(start, end) { }
+            public void Join(Cell a, Cell b, float cost)
+            {
+                foreach (Cell c in new[] { a, b })
+                    if (!mEdges.ContainsKey(c)) mEdges[c] = new Dictionary<Cell, float>();
+                mEdges[a][b] = cost;
+                mEdges[b][a] = cost;
+            }
+            public override bool AstarEndCondition(Cell c) { return false; }
+            public override float AstarHeuristic(Cell c) { return 0; }
+            public override List<Cell> AstarGetNodeNeighbours(Cell c) { return mEdges[c].Keys.ToList(); }
+            public override float AstarGetCostFromParent(Cell from, Cell to) { return mEdges[from][to]; }
+            public override void RenderOpenNode(Cell node) { }
+            public override void RenderClosedNode(Cell node, Cell parent) { }
+        }
+
         static GridSpec MakeGrid(params string[] rows)
         {
             Cell[,] cells = new Cell[rows[0].Length, rows.Length];
@@ -61,6 +82,23 @@ namespace Tests
             Assert.Equal(7, path.Count);
             Assert.Equal(2, path[6].X);
             Assert.Equal(PathStatus.NotFound, manager.CheckStatus(id));
+        }
+
+        [Fact]
+        public void AStarTakesTheCheapestRouteNotTheFirstToReachTheGoal()
+        {
+            // The start's first edge goes straight to the goal at cost 10; the way round through
+            // the middle costs 2.
+            Cell start = new Cell(0, 0), middle = new Cell(1, 0), goal = new Cell(2, 0);
+            GraphSpec graph = new GraphSpec(start, goal);
+            graph.Join(start, goal, 10);
+            graph.Join(start, middle, 1);
+            graph.Join(middle, goal, 1);
+            AstarSolver<Cell> solver = new AstarSolver<Cell>();
+            solver.RequestPath(graph);
+
+            Assert.True(solver.Process(100));
+            Assert.Equal(new List<Cell> { start, middle, goal }, solver.GetFinishedPath());
         }
 
         [Fact]

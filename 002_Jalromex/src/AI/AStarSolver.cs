@@ -229,6 +229,35 @@ namespace Jalromex.AI
                 mClosedList.Add(best);
                 // Every expansion, the last one included, is taken off the caller's iterations.
                 --iterations;
+                // Check if it's the end node for success, in which case we terminate immediately
+                bool bGoal = false;
+                // The goal is tested when a node is expanded rather than when it is generated, so
+                // the returned path is the cheapest one when the heuristic never overestimates.
+                if (mPathSpec.EndNode != null)
+                {
+                    // Two different ways to interpret the end point; if you specify an
+                    // actual end node, we'll just check for that node
+                    if (mPathSpec.EndNode == best.Node)
+                    {
+                        bGoal = true;
+                    }
+                }
+                else
+                {
+                    // If you leave the end node null in the PathSpec, we rely on the
+                    // AstarEndCondition callback for movable end targets
+                    if (mPathSpec.AstarEndCondition(best.Node))
+                    {
+                        bGoal = true;
+                    }
+                }
+                if (bGoal)
+                {
+                    // success, the node is already on the closed list
+                    // indicate path is available
+                    FinishProcessing(best);
+                    return true;
+                }
                 // Check all possible neighbour nodes
                 List<NODE> neighbours = mPathSpec.AstarGetNodeNeighbours(best.Node);
                 foreach (NODE nb in neighbours)
@@ -253,37 +282,6 @@ namespace Jalromex.AI
                             // Create the working node, with a pointer to parent and costs
                             AstarWorkingNode<NODE> newNode = new AstarWorkingNode<NODE>(nb, best, costFromParent, h);
 
-                            // Check if it's the end node for success, in which case we terminate immediately
-                            bool bGoal = false;
-                            // The goal is tested when a neighbour is generated rather than when it
-                            // is expanded, so the returned path is the first one reaching the
-                            // goal, not necessarily the cheapest.
-                            if (mPathSpec.EndNode != null)
-                            {
-                                // Two different ways to interpret the end point; if you specify an
-                                // actual end node, we'll just check for that node
-                                if (mPathSpec.EndNode == nb)
-                                {
-                                    bGoal = true;
-                                }
-                            }
-                            else
-                            {
-                                // If you leave the end node null in the PathSpec, we rely on the
-                                // AstarEndCondition callback for movable end targets
-                                if (mPathSpec.AstarEndCondition(nb))
-                                {
-                                    bGoal = true;
-                                }
-                            }
-                            if (bGoal)
-                            {
-                                // success, add node to the path
-                                mClosedList.Add(newNode);
-                                // indicate path is available
-                                FinishProcessing(newNode);
-                                return true;
-                            }
                             if (foundOpen == null)
                             {
                                 // no existing open node, this path must be the best way there
