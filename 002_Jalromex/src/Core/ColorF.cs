@@ -93,7 +93,7 @@ namespace Jalromex.Core
         /// <summary>
         /// Shifts the smallest channel to 0 and scales the others by (L + range) / range, where L =
         /// min + 1 - max. Example: (0.2, 0.4, 0.6) has range 0.4 and L 0.6, so the factor is 2.5
-        /// and the result is (0, 0.5, 1). A grey colour has range 0 and divides by zero.
+        /// and the result is (0, 0.5, 1). A grey colour has range 0 and becomes black.
         /// </summary>
         public void Saturate()
         {
@@ -102,7 +102,7 @@ namespace Jalromex.Core
             float del_Max = Maximum - minimum;
 
             float L = minimum + (1 - Maximum);
-            float saturationFactor = (L + del_Max) / del_Max;
+            float saturationFactor = del_Max > 0 ? (L + del_Max) / del_Max : 0;
 
             mR = (((mR - minimum)) * saturationFactor);
             mG = (((mG - minimum)) * saturationFactor);
