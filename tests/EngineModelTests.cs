@@ -79,6 +79,13 @@ namespace Tests
             new GLSprite(surface).Draw(new Rectangle(0, 0, 2, 1), new Rectangle(10, 10, 40, 20), Color.White);
             GLWindow.AssertColour(Color.Red, GLWindow.ReadPixel(20, 20));
             GLWindow.AssertColour(Color.Blue, GLWindow.ReadPixel(40, 20));
+
+            // The sprite's own draw blends a translucent colour over what is there, whatever blend
+            // state it finds.
+            GLWindow.Clear();
+            Gl.glDisable(Gl.GL_BLEND);
+            new GLSprite(surface).Draw(new Rectangle(0, 0, 2, 1), new Rectangle(10, 10, 40, 20), Color.FromArgb(128, 255, 255, 255), false, false, 0);
+            GLWindow.AssertColour(Color.FromArgb(128, 0, 0), GLWindow.ReadPixel(20, 20));
         }
 
         [Fact]
@@ -107,6 +114,15 @@ namespace Tests
             Gl.glEnable(Gl.GL_TEXTURE_2D);
             model.Draw(0, new Vector3f(20, 20, 0));
             // Screen (20, 20), (60, 20), (20, 60): inside the triangle, then past its long edge.
+            GLWindow.AssertColour(Color.Lime, GLWindow.ReadPixel(28, 28));
+            GLWindow.AssertColour(Color.Black, GLWindow.ReadPixel(52, 52));
+
+            // The engine's other loader reads the same file, with fewer UVs and normals than
+            // corners, and draws the same triangle.
+            SketchupModel sketchup = new SketchupModel();
+            Assert.True(sketchup.LoadObj(file));
+            GLWindow.Clear();
+            sketchup.Draw(0, new Vector3f(20, 20, 0));
             GLWindow.AssertColour(Color.Lime, GLWindow.ReadPixel(28, 28));
             GLWindow.AssertColour(Color.Black, GLWindow.ReadPixel(52, 52));
         }

@@ -27,7 +27,7 @@ namespace Jalromex.Drawing
             // A name with no '/' or '\\' is taken to be in the current folder.
             int index = file.LastIndexOfAny(new char[2] { '/', '\\' });
             string path = index < 0 ? "." : file.Substring(0, index);
-            path = path + '\\';
+            path = path + '/';
             return path;
         }
 
@@ -119,7 +119,7 @@ namespace Jalromex.Drawing
             List<Vector3f> normals = new List<Vector3f>();
             List<Vector2f> uvs = new List<Vector2f>();
 
-            RawMesh newMesh = new RawMesh();
+            RawMesh newMesh = new RawMesh { mTrianglesByIndex = new List<RawTriangle>() };
             List<RawMesh> meshes = new List<RawMesh>();
 
             string[] lines = System.IO.File.ReadAllLines(file);
@@ -142,7 +142,7 @@ namespace Jalromex.Drawing
                     {
                         meshes.Add(newMesh);
                     }
-                    newMesh = new RawMesh();
+                    newMesh = new RawMesh { mTrianglesByIndex = new List<RawTriangle>() };
                     newMesh.mMaterialName = chunks[1];
                 }
                 else if (chunks[0] == "v")
@@ -210,17 +210,28 @@ namespace Jalromex.Drawing
                 meshes.Add(newMesh);
             }
 
-            // Create the final vertices
-            Vertex[] mVertices = new Vertex[vertices.Count];
-            // Vertices are paired with normals and UVs by position, so the file needs at least as
-            // many vn and vt lines as v lines.
-            for (int i = 0; i < vertices.Count; i++)
+            // Create the final vertices, one for each face corner with the normal and UV that the
+            // face gives it; the corner's index then points at its vertex. A face with no normals
+            // keeps the default normal.
+            List<Vertex> corners = new List<Vertex>();
+            foreach (RawMesh mesh in meshes)
             {
-                mVertices[i].VertexPos = vertices[i];
-                mVertices[i].Normal = normals[i];
-                mVertices[i].TexCoord[0] = uvs[i];
-                mVertices[i].Color = new ColorF(System.Drawing.Color.White);
+                foreach (RawTriangle tri in mesh.mTrianglesByIndex)
+                {
+                    for (int i = 0; i < 3; i++)
+                    {
+                        Vertex corner = new Vertex();
+                        corner.VertexPos = vertices[tri.mVerts[i]];
+                        if (tri.mNorms[i] < normals.Count)
+                            corner.Normal = normals[tri.mNorms[i]];
+                        corner.TexCoord[0] = uvs[tri.mUVs[i]];
+                        corner.Color = new ColorF(System.Drawing.Color.White);
+                        tri.mVerts[i] = corners.Count;
+                        corners.Add(corner);
+                    }
+                }
             }
+            Vertex[] mVertices = corners.ToArray();
 
             this.TransformVertexCoordinatesFromSketchup(ref mVertices);
 

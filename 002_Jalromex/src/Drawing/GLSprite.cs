@@ -81,14 +81,12 @@ namespace Jalromex.Drawing
             // draw the texture
             Gl.glEnable(Gl.GL_TEXTURE_2D);
             Gl.glBindTexture(Gl.GL_TEXTURE_2D, textureId);
+            Gl.glEnable(Gl.GL_BLEND);
+            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
 
             // start drawing a quad primitive
             Gl.glBegin(Gl.GL_QUADS);
 
-            // Blend state is set between glBegin and glEnd, where GL ignores most state calls.
-            // Only glColor is honoured there.
-            Gl.glEnable(Gl.GL_BLEND);
-            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
             Gl.glColor4f((float)color.R / 255.0f, (float)color.G / 255.0f, (float)color.B / 255.0f, (float)color.A / 255.0f);
 
             DrawQuad(DestRect);
