@@ -247,6 +247,39 @@ namespace Tests
             GLWindow.AssertColour(Color.FromArgb(191, 191, 191), GLWindow.ReadPixel(75, 100));
         }
 
+        [Fact]
+        public void TextListSelectsAndHighlightsTheLineShownUnderTheClick()
+        {
+            UI ui = NewUI();
+            Window window = new Window(ui, null, new Rectangle(0, 0, 150, 120));
+            ui.AddWindow(window);
+            TextListWidget list = new TextListWidget(ui, window.Pane, new Rectangle(0, 0, 100, 50));
+            list.TextColour = new Jalromex.Core.ColorF(1, 0, 0, 1);
+            window.Pane.AddWidget(list);
+            // Lines of spaces draw no glyphs, so only the highlight colours them.
+            for (int i = 0; i < 20; i++)
+                list.AddString("      ");
+            for (int i = 0; i < 60; i++)
+                Frame(ui, 0, 0, false);
+            int lineHeight = ui.Font.LineHeight;
+            Vector2i at = list.WorldPosition;
+
+            // Scrolled to the end, the top line shown is the one clicked, and it is highlighted.
+            list.ScrollBarY.Scroll(1.0f);
+            Click(ui, at.X + 2, at.Y + lineHeight / 2);
+            Assert.Equal((int)System.Math.Ceiling((float)list.ScrollBarY.StartY / lineHeight), list.SelectedItem);
+            GLWindow.Clear();
+            ui.Draw();
+            GLWindow.AssertColour(Color.FromArgb(255, 153, 153), GLWindow.ReadPixel(at.X + 2, at.Y + lineHeight / 2));
+
+            // At twice the size the second line lies twice as far down.
+            list.TextScale = 2;
+            list.Clear();
+            list.AddStrings(new[] { "      ", "      ", "      " });
+            Click(ui, at.X + 2, at.Y + 3 * lineHeight + 1);
+            Assert.Equal(1, list.SelectedItem);
+        }
+
         class Caller : Pane
         {
             public string Chosen = null;

@@ -71,23 +71,24 @@ namespace Jalromex.UI
             int x = this.WorldPosition.X + Offset.X;
 
             int tempY;
+            float lineHeight = Manager.Font.LineHeight * TextScale;
             System.Drawing.Rectangle r = new System.Drawing.Rectangle();
             r.X = x;
-            r.Height = Manager.Font.LineHeight;
+            r.Height = (int)lineHeight;
 
-            // Hit testing walks every line from the top with unscaled line heights and ignores the
-            // scroll bar position.
-            for (int i = 0; i < mText.Count; i++)
+            // Hit testing walks the lines as Draw lays them out: scaled, and from the first line
+            // that the scroll bar shows.
+            for (int i = ScrollBarY == null ? 0 : (int)Math.Ceiling(ScrollBarY.StartY / lineHeight); i < mText.Count; i++)
             {
                 string tstr = mText[i];
                 if (tstr != null)
                 {
                         tempY = y + Offset.Y;
                         // Only lines lying fully inside the widget height can be hit.
-                        if (tempY >= 0 && tempY <= LocalRect.Height - Manager.Font.LineHeight)
+                        if (tempY >= 0 && tempY <= LocalRect.Height - r.Height)
                         {
                             r.Y = tempY + this.WorldPosition.Y;
-                            r.Width = Manager.Font.GetStringWidth(tstr);
+                            r.Width = Manager.Font.GetStringWidth(tstr, TextScale);
                             if (r.Contains(mouse.Position))
                             {
                                 mHighlight = i;
@@ -99,7 +100,7 @@ namespace Jalromex.UI
                         }
                 }
 
-                y += Manager.Font.LineHeight + LineSpacing;
+                y += (int)(lineHeight + LineSpacing);
             }
 
             return base.HandleInput(keys, mouse);
@@ -113,7 +114,7 @@ namespace Jalromex.UI
 
                 System.Drawing.Rectangle r = new System.Drawing.Rectangle();
                 r.X = this.WorldPosition.X + Offset.X;
-                r.Height = Manager.Font.LineHeight;
+                r.Height = (int)(Manager.Font.LineHeight * TextScale);
 
                 // Selection is drawn at 40% of the text alpha and hover at 20%. Selection wins
                 // when both apply.
@@ -122,7 +123,7 @@ namespace Jalromex.UI
                     vis = new ColorF(col.R, col.G, col.B, col.A * 0.4f);
 
                 r.Y = y + this.WorldPosition.Y + Offset.Y;
-                r.Width = Manager.Font.GetStringWidth(mText[item]);
+                r.Width = Manager.Font.GetStringWidth(mText[item], TextScale);
                 Manager.BaseButtonImage.Draw(r, vis);
             }
         }

@@ -185,7 +185,7 @@ namespace Jalromex.UI
                         // below.
                         if (tempY >= 0)
                         {
-                            ProcessDrawItem(i, tempY);
+                            ProcessDrawItem(XYZ, y);
                             if (mWordWrap)
                             {
                                 sizeOfText = Manager.Font.PrintString(tstr, newRect, sizeOfText, colour.GetColor(), mTextScale);
@@ -209,8 +209,8 @@ namespace Jalromex.UI
         }
 
         /// <summary>
-        /// Hook called just before each visible line is drawn. item is the loop count from the
-        /// first drawn line, not the index into mText.
+        /// Hook called just before each visible line is drawn. item is the index into mText, and y
+        /// the line's position before the offset is added.
         /// </summary>
         protected virtual void ProcessDrawItem(int item, int y)
         {
