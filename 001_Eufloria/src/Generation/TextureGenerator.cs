@@ -138,8 +138,8 @@ namespace Eufloria.Generation
                 mSurface.Draw(new Point(mWidth - mX - 1, mY), col);
                 mSurface.Draw(new Point(mWidth - mX - 1, mHeight - mY - 1), col);
                 mSurface.Draw(new Point(mX, mHeight - mY - 1), col);
-                if (mSurface.MustLock) { mSurface.Unlock(); }
             }
+            if (mSurface.MustLock) { mSurface.Unlock(); }
             return base.Iterate();
         }
 
