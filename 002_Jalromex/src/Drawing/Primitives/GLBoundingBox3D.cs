@@ -129,13 +129,13 @@ namespace Jalromex.Drawing.Primitives
 
             Gl.glEnd();
 
-            // Bottom face (max Y): corners 3, 7, 6, 2.
+            // Bottom face (max Y): corners 3, 2, 6, 7.
             Gl.glBegin(Gl.GL_QUADS);
 
             mVertices[3].GLDraw();
-            mVertices[7].GLDraw();
-            mVertices[6].GLDraw();
             mVertices[2].GLDraw();
+            mVertices[6].GLDraw();
+            mVertices[7].GLDraw();
 
             Gl.glEnd();
         }
