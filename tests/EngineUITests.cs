@@ -316,6 +316,27 @@ namespace Tests
 
             Assert.Equal(folder + "/a.xml", caller.Chosen);
             Assert.False(ui.ContainsWindow("FileDialog"));
+
+            // Scrolled to the end of a longer listing, its last entries still show: white text
+            // over a black window.
+            for (int i = 0; i < 20; i++)
+                File.WriteAllText(Path.Combine(folder, "c" + i + ".xml"), "");
+            ui.SetBaseWindowImage(new GraphicBox(GLWindow.NewSurface(16, 16, Color.Black), 4));
+            dialog = new FileDialog(ui, null, caller, new Rectangle(0, 0, 150, 110));
+            ui.AddWindow(dialog);
+            dialog.FileMask = "*.xml";
+            dialog.BasePath = folder;
+            ((ScrollBarY)typeof(FileDialog).GetField("mScrollBarY", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Scroll(1.0f);
+            for (int i = 0; i < 60; i++)
+                Frame(ui, 0, 0, false);
+            GLWindow.Clear();
+            ui.Draw();
+            list = dialog.Pane.WorldPosition;
+            bool shown = false;
+            for (int x = list.X + 2; x < list.X + 80; x++)
+                for (int y = list.Y + 2; y < list.Y + 40; y++)
+                    shown |= GLWindow.ReadPixel(x, y).G > 200;
+            Assert.True(shown);
             Directory.Delete(folder, true);
         }
 

@@ -198,6 +198,11 @@ namespace Jalromex.UI
                             // Adds the printed text height on top of the fixed line step.
                             y += sizeOfText.Y * inc;
                         }
+                        else
+                        {
+                            // A line skipped above the top edge does not count among those that fit.
+                            counter++;
+                        }
                 }
 
                 y += (int)((float)Manager.Font.LineHeight * mTextScale + LineSpacing) * inc;
